@@ -1,0 +1,11 @@
+namespace DradeNor.Gameplay
+{
+    public enum PowerCategory : byte
+    {
+        Instant,
+        Weapon,
+        Movement,
+        Utility,
+        Mobility
+    }
+}
