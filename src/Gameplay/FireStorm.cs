@@ -68,15 +68,15 @@ namespace DradeNor.Gameplay
         [Range(0f, 1f)]
         [SerializeField] private float centreDrift = 0.85f;
 
-        [Networked] private float CurrentRadius { get; set; }
+        [Networked] public float CurrentRadius { get; private set; }
         [Networked] private Vector3 CenterPosition { get; set; }
         [Networked] private Vector3 PhaseStartCenter { get; set; }
         [Networked] private Vector3 PhaseTargetCenter { get; set; }
-        [Networked] private NetworkBool NextCircleVisible { get; set; }
+        [Networked] public NetworkBool NextCircleVisible { get; private set; }
         [Networked] private float NextRadius { get; set; }
         [Networked] private Vector3 NextCenter { get; set; }
         [Networked] private int StageIndex { get; set; }
-        [Networked] private NetworkBool IsClosing { get; set; }
+        [Networked] public NetworkBool IsClosing { get; private set; }
         [Networked] private TickTimer PhaseTimer { get; set; }
         [Networked] private TickTimer DamageTimer { get; set; }
         [Networked] private float PhaseStartRadius { get; set; }

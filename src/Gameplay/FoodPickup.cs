@@ -296,6 +296,12 @@ namespace DradeNor.Gameplay
             }
         }
 
+        [Rpc(RpcSources.StateAuthority, RpcTargets.All)]
+        private void RpcEaten(Vector3 position, int tier)
+        {
+            Eaten?.Invoke(position, tier);
+        }
+
         /// <summary>
         /// Checks against the player's capsule rather than a single point: the
         /// food must sit within the capsule's height (plus grace), and

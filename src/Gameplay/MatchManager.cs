@@ -33,7 +33,7 @@ namespace DradeNor.Gameplay
 
         [Networked] private NetworkBool CombatOpen { get; set; }
         [Networked] private TickTimer Landing { get; set; }
-        [Networked] private NetworkBool MatchOver { get; set; }
+        [Networked] public NetworkBool MatchOver { get; private set; }
         [Networked] private PlayerRef Winner { get; set; }
         [Networked] private int PlayersAlive { get; set; }
 
@@ -42,7 +42,7 @@ namespace DradeNor.Gameplay
         /// PlayerSize.All and Runner.ActivePlayers at the start, and never
         /// lower than the spawned bodies afterwards.
         /// </summary>
-        [Networked] private int TotalPlayers { get; set; }
+        [Networked] public int TotalPlayers { get; private set; }
 
         public override void Spawned()
         {
@@ -184,7 +184,7 @@ namespace DradeNor.Gameplay
         private void RpcEliminated(PlayerRef player, int rank)
         {
             Debug.Log($"[MatchManager] {player} eliminated, finished {rank}.");
-            PlayerEliminated?.Invoke(player == Object.InputAuthority ? PlayerSize.Local : null, rank);
+            PlayerEliminated?.Invoke(player == Runner.LocalPlayer ? PlayerSize.Local : null, rank);
         }
 
         [Rpc(RpcSources.StateAuthority, RpcTargets.All)]

@@ -159,5 +159,11 @@ namespace DradeNor.Gameplay
         {
             RpcPickedInternal((byte)type, secondsRemaining);
         }
+
+        [Rpc(RpcSources.StateAuthority, RpcTargets.InputAuthority)]
+        private void RpcPickedInternal(byte type, float secondsRemaining)
+        {
+            Picked?.Invoke((PowerType)type, secondsRemaining);
+        }
     }
 }

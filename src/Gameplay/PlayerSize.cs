@@ -248,6 +248,12 @@ namespace DradeNor.Gameplay
             }
         }
 
+        [Rpc(RpcSources.StateAuthority, RpcTargets.All)]
+        private void RpcHurt(float removed)
+        {
+            Hurt?.Invoke(this, removed);
+        }
+
         /// <summary>Credits whoever did the shrinking with the kill, when the hit eliminated this player.</summary>
         private void CreditKill(PlayerSize attacker)
         {

@@ -37,7 +37,7 @@ namespace DradeNor.Gameplay
         [SerializeField] private float labelFontSize = 3.2f;
         private const float labelVisibleDistance = 35f;
 
-        [Networked] public byte PowerIndex { get; private set; }
+        [Networked] public byte PowerIndex { get; set; }
 
         public PowerType Power => (PowerType)PowerIndex;
 
@@ -232,6 +232,12 @@ namespace DradeNor.Gameplay
                 Runner.Despawn(Object);
                 return;
             }
+        }
+
+        [Rpc(RpcSources.StateAuthority, RpcTargets.All)]
+        private void RpcCollected(Vector3 position, byte powerIndex)
+        {
+            Collected?.Invoke(position, (PowerType)powerIndex);
         }
 
         /// <summary>

@@ -61,7 +61,7 @@ namespace DradeNor.Gameplay
             ScaleMultiplier = scale;
         }
 
-        /// <summary>Who fired this shot. Used to count eliminations.</summary>
+        /// <summary>Who fired this shot: never hurt by it, and credited with its eliminations.</summary>
         public PlayerSize Owner { get; set; }
 
         public void Initialize(Vector3 direction, PlayerRef shooter, float damageOverride = 0f)
@@ -189,6 +189,12 @@ namespace DradeNor.Gameplay
             transform.position = origin + Direction * step;
         }
 
+        [Rpc(RpcSources.StateAuthority, RpcTargets.All)]
+        private void RpcImpact(Vector3 point, bool hitPlayer)
+        {
+            Impact?.Invoke(point, hitPlayer);
+        }
+
         private bool TryHit(Vector3 from, float step, out Vector3 point, out bool hitPlayer)
         {
             point = default;
@@ -204,8 +210,9 @@ namespace DradeNor.Gameplay
             var size = hit.collider.GetComponentInParent<PlayerSize>();
             if (size != null)
             {
+                // The shooter's own body where it was handed over: bots all share PlayerRef.None.
                 var shooterObj = size.Object;
-                if (shooterObj != null && shooterObj.InputAuthority == Shooter)
+                if (Owner != null ? size == Owner : shooterObj != null && shooterObj.InputAuthority == Shooter)
                 {
                     return false; // Don't shrink yourself
                 }

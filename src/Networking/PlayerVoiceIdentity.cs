@@ -8,8 +8,8 @@ namespace DradeNor.Networking
     /// </summary>
     public class PlayerVoiceIdentity : NetworkBehaviour
     {
-        [Networked] private NetworkString<_32> VoiceId { get; set; }
-        [Networked] private NetworkString<_32> DisplayName { get; set; }
+        [Networked] public NetworkString<_32> VoiceId { get; private set; }
+        [Networked] public NetworkString<_32> DisplayName { get; set; }
 
         private float nextCheck;
 

@@ -2,8 +2,6 @@ using UnityEngine;
 
 namespace DradeNor.UI
 {
-    public enum HudAlign { Center, UpperCenter, LowerCenter }
-
     public enum QualityPreset
     {
         Low,

@@ -1,0 +1,210 @@
+// Stand-in for UnityEngine's coroutines and yield instructions (the engine cannot be had here).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class YieldInstruction
+    {
+    }
+
+    public sealed class Coroutine : YieldInstruction
+    {
+        internal MonoBehaviour owner;
+        internal IEnumerator routine;
+        internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        internal object waitingFor;
+        internal float resumeAt;
+        internal int startedFrame;
+        internal bool finished;
+    }
+
+    public sealed class WaitForSeconds : YieldInstruction
+    {
+        internal readonly float seconds;
+
+        public WaitForSeconds(float seconds)
+        {
+            this.seconds = seconds;
+        }
+    }
+
+    public class WaitForEndOfFrame : YieldInstruction
+    {
+    }
+
+    public abstract class CustomYieldInstruction : IEnumerator
+    {
+        public abstract bool keepWaiting { get; }
+
+        public object Current => null;
+
+        public bool MoveNext() => keepWaiting;
+
+        public virtual void Reset()
+        {
+        }
+    }
+
+    public class WaitForSecondsRealtime : CustomYieldInstruction
+    {
+        private float until = -1f;
+
+        public WaitForSecondsRealtime(float time)
+        {
+            waitTime = time;
+        }
+
+        public float waitTime { get; set; }
+
+        public override bool keepWaiting
+        {
+            get
+            {
+                if (until < 0f) until = Time.realtimeSinceStartup + waitTime;
+                if (Time.realtimeSinceStartup + 1e-5f < until) return true;
+                until = -1f;
+                return false;
+            }
+        }
+    }
+
+    public sealed class WaitUntil : CustomYieldInstruction
+    {
+        private readonly Func<bool> predicate;
+
+        public WaitUntil(Func<bool> predicate)
+        {
+            this.predicate = predicate;
+        }
+
+        public override bool keepWaiting => !predicate();
+    }
+
+    public sealed class WaitWhile : CustomYieldInstruction
+    {
+        private readonly Func<bool> predicate;
+
+        public WaitWhile(Func<bool> predicate)
+        {
+            this.predicate = predicate;
+        }
+
+        public override bool keepWaiting => predicate();
+    }
+
+    internal static class Coroutines
+    {
+        private static readonly List<Coroutine> running = new List<Coroutine>();
+
+        internal static void Clear() => running.Clear();
+
+        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
+        {
+            var co = new Coroutine { owner = owner, routine = routine, startedFrame = Time.frameCount };
+            co.stack.Push(routine);
+            running.Add(co);
+            Advance(co);
+            return co;
+        }
+
+        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
+        {
+            foreach (Coroutine co in running)
+            {
+                if (co.owner == owner && co.routine == routine) co.finished = true;
+            }
+        }
+
+        internal static void StopAll(MonoBehaviour owner)
+        {
+            foreach (Coroutine co in running)
+            {
+                if (ReferenceEquals(co.owner, owner)) co.finished = true;
+            }
+        }
+
+        // Runs once a frame, after Update.
+        internal static void Step()
+        {
+            foreach (Coroutine co in running.ToArray())
+            {
+                if (co.finished || co.startedFrame == Time.frameCount) continue;
+                if (co.owner.destroyed || !co.owner.gameObjectRef.activeInHierarchy)
+                {
+                    co.finished = true;
+                    continue;
+                }
+                if (IsWaiting(co)) continue;
+                Advance(co);
+            }
+            running.RemoveAll(c => c.finished);
+        }
+
+        private static bool IsWaiting(Coroutine co)
+        {
+            switch (co.waitingFor)
+            {
+                case null:
+                    return false;
+                case WaitForSeconds _:
+                    return Time.time + 1e-5f < co.resumeAt;
+                case Coroutine other:
+                    return !other.finished;
+                case AsyncOperation op:
+                    return !op.isDone;
+                default:
+                    return false;
+            }
+        }
+
+        private static void Advance(Coroutine co)
+        {
+            co.waitingFor = null;
+            while (co.stack.Count > 0)
+            {
+                IEnumerator top = co.stack.Peek();
+                bool more;
+                try
+                {
+                    more = top.MoveNext();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e, co.owner);
+                    co.finished = true;
+                    return;
+                }
+                if (co.finished) return;
+                if (!more)
+                {
+                    co.stack.Pop();
+                    continue;
+                }
+                object yielded = top.Current;
+                switch (yielded)
+                {
+                    case IEnumerator nested:
+                        // Custom yield instructions and nested routines run inside this one.
+                        if (nested is CustomYieldInstruction custom)
+                        {
+                            if (!custom.keepWaiting) continue;
+                            co.stack.Push(nested);
+                            return;
+                        }
+                        co.stack.Push(nested);
+                        continue;
+                    case WaitForSeconds wait:
+                        co.waitingFor = wait;
+                        co.resumeAt = Time.time + wait.seconds;
+                        return;
+                    default:
+                        co.waitingFor = yielded;
+                        return;
+                }
+            }
+            co.finished = true;
+        }
+    }
+}

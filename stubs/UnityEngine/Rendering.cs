@@ -1,0 +1,785 @@
+// Stand-in for UnityEngine's rendering pieces, kept as data only: nothing is drawn here (the engine cannot be had here).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Rendering
+{
+    public enum ShadowCastingMode
+    {
+        Off,
+        On,
+        TwoSided,
+        ShadowsOnly
+    }
+
+    public enum RenderQueue
+    {
+        Background = 1000,
+        Geometry = 2000,
+        AlphaTest = 2450,
+        GeometryLast = 2500,
+        Transparent = 3000,
+        Overlay = 4000
+    }
+
+    public enum BlendMode
+    {
+        Zero = 0,
+        One = 1,
+        DstColor = 2,
+        SrcColor = 3,
+        OneMinusDstColor = 4,
+        SrcAlpha = 5,
+        OneMinusSrcColor = 6,
+        DstAlpha = 7,
+        OneMinusDstAlpha = 8,
+        SrcAlphaSaturate = 9,
+        OneMinusSrcAlpha = 10
+    }
+
+    public class RenderPipelineAsset : ScriptableObject
+    {
+    }
+
+    public static class GraphicsSettings
+    {
+        // The project's graphics settings pick URP.
+        private static RenderPipelineAsset pipeline;
+
+        public static RenderPipelineAsset defaultRenderPipeline
+        {
+            get { return pipeline ??= new Universal.UniversalRenderPipelineAsset { name = "URP-HighFidelity" }; }
+            set { pipeline = value; }
+        }
+
+        public static RenderPipelineAsset currentRenderPipeline =>
+            QualitySettings.renderPipeline != null ? QualitySettings.renderPipeline : defaultRenderPipeline;
+
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Hook()
+        {
+            EngineLoop.Resetting += () => pipeline = null;
+        }
+    }
+}
+
+namespace UnityEngine.Rendering.Universal
+{
+    public class UniversalRenderPipelineAsset : RenderPipelineAsset
+    {
+        private float scale = 1f;
+        private int cascades = 4;
+
+        public float renderScale
+        {
+            get { return scale; }
+            set { scale = Mathf.Clamp(value, 0.1f, 2f); }
+        }
+
+        public float shadowDistance { get; set; } = 50f;
+
+        public int shadowCascadeCount
+        {
+            get { return cascades; }
+            set { cascades = Mathf.Clamp(value, 1, 4); }
+        }
+    }
+}
+
+namespace UnityEngine
+{
+    using UnityEngine.Rendering;
+
+    public class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject, new() => new T();
+    }
+
+    public static class QualitySettings
+    {
+        public static float lodBias { get; set; } = 1f;
+        public static RenderPipelineAsset renderPipeline { get; set; }
+
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Hook()
+        {
+            EngineLoop.Resetting += () =>
+            {
+                lodBias = 1f;
+                renderPipeline = null;
+            };
+        }
+    }
+
+    public class Shader : Object
+    {
+        private static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
+        private static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
+
+        // The built-in shaders the game asks for, with the properties each declares.
+        private static readonly Dictionary<string, string[]> table = new Dictionary<string, string[]>
+        {
+            {
+                "Universal Render Pipeline/Lit", new[]
+                {
+                    "_BaseMap", "_BaseColor", "_Cutoff", "_Smoothness", "_Metallic", "_MetallicGlossMap",
+                    "_SpecColor", "_BumpScale", "_BumpMap", "_OcclusionStrength", "_OcclusionMap",
+                    "_EmissionColor", "_EmissionMap", "_Surface", "_Blend", "_AlphaClip", "_SrcBlend", "_DstBlend",
+                    "_ZWrite", "_Cull", "_ReceiveShadows", "_QueueOffset", "_MainTex", "_Color"
+                }
+            },
+            {
+                "Universal Render Pipeline/Unlit", new[]
+                {
+                    "_BaseMap", "_BaseColor", "_Cutoff", "_Surface", "_Blend", "_AlphaClip", "_SrcBlend", "_DstBlend",
+                    "_ZWrite", "_Cull", "_QueueOffset", "_MainTex", "_Color"
+                }
+            },
+            { "Sprites/Default", new[] { "_MainTex", "_Color", "_RendererColor", "_Flip", "PixelSnap" } },
+            {
+                "TextMeshPro/Distance Field", new[]
+                {
+                    "_FaceTex", "_FaceColor", "_FaceDilate", "_OutlineColor", "_OutlineTex", "_OutlineWidth",
+                    "_OutlineSoftness", "_UnderlayColor", "_UnderlayOffsetX", "_UnderlayOffsetY", "_UnderlayDilate",
+                    "_UnderlaySoftness", "_WeightNormal", "_WeightBold", "_ShaderFlags", "_ScaleRatioA", "_ScaleRatioB",
+                    "_ScaleRatioC", "_MainTex", "_TextureWidth", "_TextureHeight", "_GradientScale", "_ScaleX",
+                    "_ScaleY", "_PerspectiveFilter", "_Sharpness", "_VertexOffsetX", "_VertexOffsetY", "_ClipRect",
+                    "_MaskSoftnessX", "_MaskSoftnessY"
+                }
+            },
+        };
+
+        internal readonly HashSet<int> properties = new HashSet<int>();
+
+        private Shader(string name, string[] propertyNames)
+        {
+            this.name = name;
+            foreach (string p in propertyNames) properties.Add(PropertyToID(p));
+        }
+
+        public static Shader Find(string name)
+        {
+            if (name == null || !table.TryGetValue(name, out string[] props)) return null;
+            if (!shaders.TryGetValue(name, out Shader shader))
+            {
+                shader = new Shader(name, props);
+                shaders[name] = shader;
+            }
+            return shader;
+        }
+
+        public static int PropertyToID(string name)
+        {
+            if (!ids.TryGetValue(name, out int id))
+            {
+                id = ids.Count + 1;
+                ids[name] = id;
+            }
+            return id;
+        }
+    }
+
+    public class Material : Object
+    {
+        private Dictionary<int, object> values = new Dictionary<int, object>();
+        private HashSet<string> keywords = new HashSet<string>();
+        private int queue = -1;
+
+        public Material(Shader shader)
+        {
+            this.shader = shader;
+            name = shader != null ? shader.name : "Material";
+        }
+
+        public Material(Material source)
+        {
+            shader = source.shader;
+            name = source.name;
+            values = new Dictionary<int, object>(source.values);
+            keywords = new HashSet<string>(source.keywords);
+            queue = source.queue;
+        }
+
+        public Shader shader { get; set; }
+
+        public int renderQueue
+        {
+            get { return queue >= 0 ? queue : (int)RenderQueue.Geometry; }
+            set { queue = value; }
+        }
+
+        public Color color
+        {
+            get { return GetColor(HasProperty("_BaseColor") ? "_BaseColor" : "_Color"); }
+            set { SetColor(HasProperty("_BaseColor") ? "_BaseColor" : "_Color", value); }
+        }
+
+        public Texture mainTexture
+        {
+            get { return values.TryGetValue(Shader.PropertyToID("_MainTex"), out object t) ? t as Texture : null; }
+            set { values[Shader.PropertyToID("_MainTex")] = value; }
+        }
+
+        public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
+
+        public bool HasProperty(int nameID) => shader != null && shader.properties.Contains(nameID);
+
+        public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
+
+        public void SetFloat(int nameID, float value) => values[nameID] = value;
+
+        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
+
+        public float GetFloat(int nameID) => values.TryGetValue(nameID, out object v) && v is float f ? f : 0f;
+
+        public void SetInt(string name, int value) => SetFloat(name, value);
+
+        public int GetInt(string name) => (int)GetFloat(name);
+
+        public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
+
+        public void SetColor(int nameID, Color value) => values[nameID] = value;
+
+        public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
+
+        public Color GetColor(int nameID) => values.TryGetValue(nameID, out object v) && v is Color c ? c : Color.white;
+
+        public void SetTexture(string name, Texture value) => values[Shader.PropertyToID(name)] = value;
+
+        public void EnableKeyword(string keyword) => keywords.Add(keyword);
+
+        public void DisableKeyword(string keyword) => keywords.Remove(keyword);
+
+        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
+
+        internal override Object CloneAsset() => new Material(this);
+    }
+
+    public class Texture : Object
+    {
+        public virtual int width { get; protected set; }
+        public virtual int height { get; protected set; }
+        public TextureWrapMode wrapMode { get; set; }
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+    }
+
+    public enum TextureFormat
+    {
+        Alpha8 = 1,
+        RGB24 = 3,
+        RGBA32 = 4,
+        ARGB32 = 5
+    }
+
+    public enum TextureWrapMode
+    {
+        Repeat,
+        Clamp,
+        Mirror,
+        MirrorOnce
+    }
+
+    public enum FilterMode
+    {
+        Point,
+        Bilinear,
+        Trilinear
+    }
+
+    public sealed class Texture2D : Texture
+    {
+        private Color32[] pixels;
+
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true)
+        {
+        }
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+        {
+            this.width = width;
+            this.height = height;
+            format = textureFormat;
+            pixels = new Color32[width * height];
+        }
+
+        public TextureFormat format { get; }
+
+        public void SetPixels32(Color32[] colors)
+        {
+            if (colors.Length != pixels.Length) throw new ArgumentException("Array size must match the texture size");
+            Array.Copy(colors, pixels, colors.Length);
+        }
+
+        public Color32[] GetPixels32() => (Color32[])pixels.Clone();
+
+        public void SetPixel(int x, int y, Color color) => pixels[y * width + x] = color;
+
+        public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
+
+        public void Apply()
+        {
+        }
+    }
+
+    public enum SpriteMeshType
+    {
+        FullRect,
+        Tight
+    }
+
+    public sealed class Sprite : Object
+    {
+        private Sprite()
+        {
+        }
+
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public Vector2 pivot { get; private set; }
+        public float pixelsPerUnit { get; private set; }
+        public Vector4 border { get; private set; }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
+            Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, new Vector4(0f, 0f, 0f, 0f));
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude,
+            SpriteMeshType meshType, Vector4 border)
+        {
+            return new Sprite
+            {
+                texture = texture,
+                rect = rect,
+                pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
+                pixelsPerUnit = pixelsPerUnit,
+                border = border,
+                name = texture != null ? texture.name : "Sprite"
+            };
+        }
+    }
+
+    public class Font : Object
+    {
+        public Font()
+        {
+        }
+
+        public Font(string name)
+        {
+            this.name = name;
+        }
+    }
+
+    public enum FontStyle
+    {
+        Normal,
+        Bold,
+        Italic,
+        BoldAndItalic
+    }
+
+    public enum TextAnchor
+    {
+        UpperLeft,
+        UpperCenter,
+        UpperRight,
+        MiddleLeft,
+        MiddleCenter,
+        MiddleRight,
+        LowerLeft,
+        LowerCenter,
+        LowerRight
+    }
+
+    public enum TextAlignment
+    {
+        Left,
+        Center,
+        Right
+    }
+
+    public sealed class Mesh : Object
+    {
+        private Vector3[] vertexArray = new Vector3[0];
+        private Vector2[] uvArray = new Vector2[0];
+        private int[] triangleArray = new int[0];
+        private Vector3[] normalArray = new Vector3[0];
+
+        public Bounds bounds { get; set; }
+        public Vector3[] vertices
+        {
+            get { return (Vector3[])vertexArray.Clone(); }
+            set { vertexArray = (Vector3[])value.Clone(); }
+        }
+        public int[] triangles
+        {
+            get { return (int[])triangleArray.Clone(); }
+            set { triangleArray = (int[])value.Clone(); }
+        }
+        public Vector3[] normals => (Vector3[])normalArray.Clone();
+        public int vertexCount => vertexArray.Length;
+
+        public void SetVertices(Vector3[] inVertices) => vertexArray = (Vector3[])inVertices.Clone();
+
+        public void SetVertices(List<Vector3> inVertices) => vertexArray = inVertices.ToArray();
+
+        public void SetUVs(int channel, Vector2[] uvs) => uvArray = (Vector2[])uvs.Clone();
+
+        public void SetUVs(int channel, List<Vector2> uvs) => uvArray = uvs.ToArray();
+
+        public void SetTriangles(int[] inTriangles, int submesh) => triangleArray = (int[])inTriangles.Clone();
+
+        public void SetTriangles(List<int> inTriangles, int submesh) => triangleArray = inTriangles.ToArray();
+
+        public void RecalculateNormals()
+        {
+            var normals = new Vector3[vertexArray.Length];
+            for (int i = 0; i + 2 < triangleArray.Length; i += 3)
+            {
+                int a = triangleArray[i], b = triangleArray[i + 1], c = triangleArray[i + 2];
+                Vector3 n = Vector3.Cross(vertexArray[b] - vertexArray[a], vertexArray[c] - vertexArray[a]);
+                normals[a] += n;
+                normals[b] += n;
+                normals[c] += n;
+            }
+            for (int i = 0; i < normals.Length; i++) normals[i] = normals[i].normalized;
+            normalArray = normals;
+        }
+
+        public void RecalculateBounds()
+        {
+            if (vertexArray.Length == 0)
+            {
+                bounds = new Bounds(Vector3.zero, Vector3.zero);
+                return;
+            }
+            var b = new Bounds(vertexArray[0], Vector3.zero);
+            foreach (Vector3 v in vertexArray) b.Encapsulate(v);
+            bounds = b;
+        }
+
+        internal static Mesh Primitive(PrimitiveType type)
+        {
+            Vector3 size = type switch
+            {
+                PrimitiveType.Plane => new Vector3(10f, 0f, 10f),
+                PrimitiveType.Quad => new Vector3(1f, 1f, 0f),
+                PrimitiveType.Capsule => new Vector3(1f, 2f, 1f),
+                PrimitiveType.Cylinder => new Vector3(1f, 2f, 1f),
+                _ => Vector3.one
+            };
+            return new Mesh { name = type.ToString(), bounds = new Bounds(Vector3.zero, size) };
+        }
+
+        internal override Object CloneAsset()
+        {
+            var copy = (Mesh)base.CloneAsset();
+            copy.vertexArray = (Vector3[])vertexArray.Clone();
+            copy.triangleArray = (int[])triangleArray.Clone();
+            return copy;
+        }
+    }
+
+    public sealed class MeshFilter : Component
+    {
+        public Mesh sharedMesh { get; set; }
+
+        public Mesh mesh
+        {
+            get { return sharedMesh; }
+            set { sharedMesh = value; }
+        }
+    }
+
+    public class Renderer : Component
+    {
+        [SerializeField] private Material[] materials = new Material[0];
+        private bool materialsInstanced;
+
+        public bool enabled { get; set; } = true;
+        public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
+        public bool receiveShadows { get; set; } = true;
+        public int sortingOrder { get; set; }
+
+        public bool isVisible => enabled && gameObject.activeInHierarchy;
+
+        public Material sharedMaterial
+        {
+            get { return materials.Length > 0 ? materials[0] : null; }
+            set
+            {
+                if (materials.Length == 0) materials = new Material[1];
+                materials[0] = value;
+                materialsInstanced = false;
+            }
+        }
+
+        public Material[] sharedMaterials
+        {
+            get { return (Material[])materials.Clone(); }
+            set
+            {
+                materials = value != null ? (Material[])value.Clone() : new Material[0];
+                materialsInstanced = false;
+            }
+        }
+
+        // Like the engine: reading .material gives this renderer its own copy.
+        public Material material
+        {
+            get
+            {
+                InstanceMaterials();
+                return sharedMaterial;
+            }
+            set { sharedMaterial = value; }
+        }
+
+        private void InstanceMaterials()
+        {
+            if (materialsInstanced) return;
+            for (int i = 0; i < materials.Length; i++)
+            {
+                if (materials[i] != null) materials[i] = new Material(materials[i]) { name = materials[i].name + " (Instance)" };
+            }
+            materialsInstanced = true;
+        }
+
+        // World bounds of the mesh (or of the renderer's own extent for lines and sprites).
+        public Bounds bounds
+        {
+            get
+            {
+                Bounds local = LocalBounds();
+                Transform t = transform;
+                Vector3 min = local.min, max = local.max;
+                var world = new Bounds(t.TransformPoint(local.center), Vector3.zero);
+                for (int i = 0; i < 8; i++)
+                {
+                    var corner = new Vector3((i & 1) == 0 ? min.x : max.x, (i & 2) == 0 ? min.y : max.y,
+                        (i & 4) == 0 ? min.z : max.z);
+                    world.Encapsulate(t.TransformPoint(corner));
+                }
+                return world;
+            }
+        }
+
+        internal virtual Bounds LocalBounds()
+        {
+            MeshFilter filter = GetComponent<MeshFilter>();
+            return filter != null && filter.sharedMesh != null ? filter.sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.zero);
+        }
+    }
+
+    public class MeshRenderer : Renderer
+    {
+    }
+
+    public sealed class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+        public Color color { get; set; } = Color.white;
+        public bool flipX { get; set; }
+        public bool flipY { get; set; }
+    }
+
+    public struct GradientColorKey
+    {
+        public Color color;
+        public float time;
+
+        public GradientColorKey(Color col, float time)
+        {
+            color = col;
+            this.time = time;
+        }
+    }
+
+    public struct GradientAlphaKey
+    {
+        public float alpha;
+        public float time;
+
+        public GradientAlphaKey(float alpha, float time)
+        {
+            this.alpha = alpha;
+            this.time = time;
+        }
+    }
+
+    [Serializable]
+    public class Gradient
+    {
+        public GradientColorKey[] colorKeys { get; set; } =
+            { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
+
+        public GradientAlphaKey[] alphaKeys { get; set; } = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
+
+        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
+        {
+            this.colorKeys = (GradientColorKey[])colorKeys.Clone();
+            this.alphaKeys = (GradientAlphaKey[])alphaKeys.Clone();
+        }
+
+        public Color Evaluate(float time)
+        {
+            Color c = Sample(colorKeys, time, k => k.time, k => k.color);
+            c.a = Sample(alphaKeys, time, k => k.time, k => new Color(0f, 0f, 0f, k.alpha)).a;
+            return c;
+        }
+
+        private static Color Sample<T>(T[] keys, float time, Func<T, float> at, Func<T, Color> value)
+        {
+            if (keys.Length == 0) return Color.white;
+            if (time <= at(keys[0])) return value(keys[0]);
+            for (int i = 1; i < keys.Length; i++)
+            {
+                if (time <= at(keys[i]))
+                {
+                    float span = at(keys[i]) - at(keys[i - 1]);
+                    float t = span > 0f ? (time - at(keys[i - 1])) / span : 0f;
+                    return Color.Lerp(value(keys[i - 1]), value(keys[i]), t);
+                }
+            }
+            return value(keys[keys.Length - 1]);
+        }
+    }
+
+    public sealed class LineRenderer : Renderer
+    {
+        private Vector3[] points = new Vector3[2];
+
+        public bool useWorldSpace { get; set; } = true;
+        public float startWidth { get; set; } = 1f;
+        public float endWidth { get; set; } = 1f;
+        public Color startColor { get; set; } = Color.white;
+        public Color endColor { get; set; } = Color.white;
+        public int numCapVertices { get; set; }
+        public Gradient colorGradient { get; set; } = new Gradient();
+
+        public int positionCount
+        {
+            get { return points.Length; }
+            set { Array.Resize(ref points, Math.Max(0, value)); }
+        }
+
+        public void SetPosition(int index, Vector3 position) => points[index] = position;
+
+        public Vector3 GetPosition(int index) => points[index];
+
+        internal override Bounds LocalBounds()
+        {
+            if (points.Length == 0) return new Bounds(Vector3.zero, Vector3.zero);
+            var b = new Bounds(points[0], Vector3.zero);
+            foreach (Vector3 p in points) b.Encapsulate(p);
+            if (useWorldSpace) b.center = transform.InverseTransformPoint(b.center);
+            return b;
+        }
+    }
+
+    public sealed class TrailRenderer : Renderer
+    {
+        public float time { get; set; } = 5f;
+        public float startWidth { get; set; } = 1f;
+        public float endWidth { get; set; } = 1f;
+        public bool emitting { get; set; } = true;
+        public Gradient colorGradient { get; set; } = new Gradient();
+
+        public void Clear()
+        {
+        }
+    }
+
+    public sealed class TextMesh : Component
+    {
+        public string text { get; set; } = "Hello World";
+        public Font font { get; set; }
+        public int fontSize { get; set; }
+        public float characterSize { get; set; } = 1f;
+        public TextAnchor anchor { get; set; } = TextAnchor.UpperLeft;
+        public TextAlignment alignment { get; set; } = TextAlignment.Left;
+        public FontStyle fontStyle { get; set; }
+        public Color color { get; set; } = Color.white;
+    }
+
+    public enum CameraClearFlags
+    {
+        Skybox = 1,
+        SolidColor = 2,
+        Depth = 3,
+        Nothing = 4
+    }
+
+    public sealed class Camera : Behaviour
+    {
+        private float[] cullDistances = new float[32];
+
+        public float fieldOfView { get; set; } = 60f;
+        public float nearClipPlane { get; set; } = 0.3f;
+        public float farClipPlane { get; set; } = 1000f;
+        public bool layerCullSpherical { get; set; }
+        public int cullingMask { get; set; } = -1;
+        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
+        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
+        public float depth { get; set; }
+        public float aspect => (float)Screen.width / Screen.height;
+
+        // The enabled camera tagged MainCamera.
+        public static Camera main
+        {
+            get
+            {
+                foreach (Object o in Engine.FindAll(typeof(Camera), false))
+                {
+                    var cam = (Camera)o;
+                    if (cam.enabled && cam.CompareTag("MainCamera")) return cam;
+                }
+                return null;
+            }
+        }
+
+        // The property hands out a copy, as the engine's does.
+        public float[] layerCullDistances
+        {
+            get { return (float[])cullDistances.Clone(); }
+            set
+            {
+                if (value == null || value.Length != 32) throw new ArgumentException("Array needs to contain exactly 32 floats for layerCullDistances.");
+                cullDistances = (float[])value.Clone();
+            }
+        }
+
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Transform t = transform;
+            Vector3 local = t.InverseTransformDirection(position - t.position);
+            float halfHeight = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            float z = local.z;
+            float nx = z != 0f ? local.x / (z * halfHeight * aspect) : 0f;
+            float ny = z != 0f ? local.y / (z * halfHeight) : 0f;
+            return new Vector3((nx + 1f) * 0.5f * Screen.width, (ny + 1f) * 0.5f * Screen.height, z);
+        }
+    }
+
+    public static class Gizmos
+    {
+        public static Color color { get; set; } = Color.white;
+
+        public static void DrawLine(Vector3 from, Vector3 to)
+        {
+        }
+
+        public static void DrawWireSphere(Vector3 center, float radius)
+        {
+        }
+
+        public static void DrawCube(Vector3 center, Vector3 size)
+        {
+        }
+
+        public static void DrawWireCube(Vector3 center, Vector3 size)
+        {
+        }
+    }
+}
