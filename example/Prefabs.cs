@@ -37,7 +37,8 @@ namespace DradeNor.Example
             root.AddComponent<NetworkObject>();
             root.AddComponent<NetworkCharacterController>();
 
-            var body = root.AddComponent<CharacterController>();
+            // NetworkCharacterController brings its CharacterController along (RequireComponent).
+            var body = root.GetComponent<CharacterController>() ?? root.AddComponent<CharacterController>();
             body.height = 2f;
             body.radius = 0.5f;
             body.center = new Vector3(0f, 1f, 0f);

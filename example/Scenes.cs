@@ -97,7 +97,9 @@ namespace DradeNor.Example
             Root("Lobby", typeof(LobbyController), typeof(LobbyUI));
 
             Root("Bot Director", typeof(NetworkObject), typeof(BotDirector));
-            Food(Vector3.zero);
+
+            // A small yard to warm up in, well stocked.
+            Game.Set(Food(Vector3.zero), "spawnRadius", 20f);
 
             Hud(match: false);
             Audio();
@@ -134,7 +136,7 @@ namespace DradeNor.Example
             // Food and orbs over the whole arena, not just its middle.
             var food = Food(Vector3.zero);
             Game.Set(food, "spawnRadius", 80f);
-            Game.Set(food, "targetCount", 70);
+            Game.Set(food, "targetCount", 120);
 
             var orbs = Root("Power Ups", typeof(NetworkObject), typeof(PowerUpSpawner)).GetComponent<PowerUpSpawner>();
             Game.Set(orbs, "orbPrefab", prefabs.PowerOrb.GetComponent<NetworkObject>());

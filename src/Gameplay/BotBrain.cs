@@ -19,7 +19,7 @@ namespace DradeNor.Gameplay
         [Tooltip("How far away a bot notices food.")]
         [SerializeField] private float sightRange = 40f;
 
-        [Tooltip("How far from home a bot with nothing to do strays.")]
+        [Tooltip("How far from home a bot with nothing to do strays, where there is no fire's ring.")]
         [SerializeField] private float wanderRadius = 10f;
 
         /// <summary>Set by BotDirector on the characters it spawns.</summary>
@@ -57,6 +57,7 @@ namespace DradeNor.Gameplay
         public override void Spawned()
         {
             home = transform.position;
+            input.Yaw = transform.eulerAngles.y;
         }
 
         public void SetSkill(Skill skill)
@@ -138,9 +139,10 @@ namespace DradeNor.Gameplay
             if (Runner.SimulationTime >= nextWander || Flat(transform.position - wanderPoint) < 1.5f)
             {
                 nextWander = Runner.SimulationTime + Random.Range(4f, 8f);
-                Vector3 centre = FireStorm.Instance != null ? FireStorm.Instance.Center : home;
-                Vector2 offset = Random.insideUnitCircle * wanderRadius;
-                wanderPoint = centre + new Vector3(offset.x, 0f, offset.y);
+                // Inside the fire's ring where there is one, well clear of its edge.
+                FireStorm storm = FireStorm.Instance;
+                Vector2 offset = Random.insideUnitCircle * (storm != null ? storm.CurrentRadius * 0.5f : wanderRadius);
+                wanderPoint = (storm != null ? storm.Center : home) + new Vector3(offset.x, 0f, offset.y);
             }
         }
 

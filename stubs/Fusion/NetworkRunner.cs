@@ -348,6 +348,7 @@ namespace Fusion
             playerObjects.Clear();
             callbacks.Clear();
             IsRunning = false;
+            SceneManager.sceneLoaded -= OnEngineSceneLoaded;
         }
 
         private INetworkRunnerCallbacks[] Callbacks()

@@ -37,16 +37,13 @@ namespace UnityEngine
     public sealed class AudioSource : Behaviour
     {
         private float playedAt = -1f;
-        private bool paused;
 
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public bool mute { get; set; }
         public float spatialBlend { get; set; }
-        public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
         public AudioRolloffMode rolloffMode { get; set; } = AudioRolloffMode.Logarithmic;
 
@@ -54,7 +51,7 @@ namespace UnityEngine
         {
             get
             {
-                if (playedAt < 0f || paused || clip == null || !isActiveAndEnabled) return false;
+                if (playedAt < 0f || clip == null || !isActiveAndEnabled) return false;
                 if (loop) return true;
                 return Time.time - playedAt < clip.length / Math.Max(0.01f, Math.Abs(pitch));
             }
@@ -64,11 +61,8 @@ namespace UnityEngine
         {
             if (clip == null) return;
             playedAt = Time.time;
-            paused = false;
             Debug.Log("[audio] " + clip.name);
         }
-
-        public void PlayOneShot(AudioClip oneShot) => PlayOneShot(oneShot, 1f);
 
         public void PlayOneShot(AudioClip oneShot, float volumeScale)
         {
@@ -79,28 +73,17 @@ namespace UnityEngine
         public void Stop()
         {
             playedAt = -1f;
-            paused = false;
         }
-
-        public void Pause() => paused = true;
-
-        public void UnPause() => paused = false;
     }
 
     public sealed class AudioListener : Behaviour
     {
         public static float volume { get; set; } = 1f;
 
-        public static bool pause { get; set; }
-
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void Hook()
         {
-            EngineLoop.Resetting += () =>
-            {
-                volume = 1f;
-                pause = false;
-            };
+            EngineLoop.Resetting += () => volume = 1f;
         }
     }
 }

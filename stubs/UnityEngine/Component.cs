@@ -34,15 +34,11 @@ namespace UnityEngine
             set { gameObjectRef.tag = value; }
         }
 
-        public bool CompareTag(string t) => gameObjectRef.CompareTag(t);
-
         public T GetComponent<T>() => gameObjectRef.GetComponent<T>();
 
         public Component GetComponent(Type type) => gameObjectRef.GetComponent(type);
 
         public bool TryGetComponent<T>(out T component) => gameObjectRef.TryGetComponent(out component);
-
-        public T[] GetComponents<T>() => gameObjectRef.GetComponents<T>();
 
         public T GetComponentInChildren<T>() => gameObjectRef.GetComponentInChildren<T>(false);
 
@@ -55,8 +51,6 @@ namespace UnityEngine
         public T GetComponentInParent<T>() => gameObjectRef.GetComponentInParent<T>(false);
 
         public T GetComponentInParent<T>(bool includeInactive) => gameObjectRef.GetComponentInParent<T>(includeInactive);
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => gameObjectRef.GetComponentsInParent<T>(includeInactive);
 
         internal override void DestroyNow()
         {
@@ -107,22 +101,5 @@ namespace UnityEngine
             }
             return Coroutines.Start(this, routine);
         }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null) routine.finished = true;
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            Coroutines.Stop(this, routine);
-        }
-
-        public void StopAllCoroutines()
-        {
-            Coroutines.StopAll(this);
-        }
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

@@ -30,10 +30,6 @@ namespace UnityEngine
         }
     }
 
-    public class WaitForEndOfFrame : YieldInstruction
-    {
-    }
-
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -70,30 +66,6 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
-        public override bool keepWaiting => !predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
-        public override bool keepWaiting => predicate();
-    }
-
     internal static class Coroutines
     {
         private static readonly List<Coroutine> running = new List<Coroutine>();
@@ -107,14 +79,6 @@ namespace UnityEngine
             running.Add(co);
             Advance(co);
             return co;
-        }
-
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine co in running)
-            {
-                if (co.owner == owner && co.routine == routine) co.finished = true;
-            }
         }
 
         internal static void StopAll(MonoBehaviour owner)

@@ -23,26 +23,6 @@ namespace UnityEngine
 
         public static void LogException(Exception exception, Object context) => Write("Exception: ", exception, context);
 
-        public static void LogFormat(string format, params object[] args) => Write(null, string.Format(format, args), null);
-
-        public static void LogWarningFormat(string format, params object[] args) =>
-            Write("Warning: ", string.Format(format, args), null);
-
-        public static void LogErrorFormat(string format, params object[] args) =>
-            Write("Error: ", string.Format(format, args), null);
-
-        public static void DrawLine(Vector3 start, Vector3 end)
-        {
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f)
-        {
-        }
-
         private static void Write(string prefix, object message, Object context)
         {
             lock (gate)

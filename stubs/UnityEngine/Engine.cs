@@ -19,6 +19,7 @@ namespace UnityEngine
     {
         private static readonly List<GameObject> objects = new List<GameObject>();
         private static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+        private static readonly List<Collider> colliders = new List<Collider>();
         private static readonly List<MonoBehaviour> pendingStart = new List<MonoBehaviour>();
         private static readonly List<Component> deferred = new List<Component>();
         private static readonly List<(Object obj, float due)> pendingDestroy = new List<(Object, float)>();
@@ -39,6 +40,7 @@ namespace UnityEngine
             }
             objects.Clear();
             behaviours.Clear();
+            colliders.Clear();
             pendingStart.Clear();
             deferred.Clear();
             pendingDestroy.Clear();
@@ -100,16 +102,20 @@ namespace UnityEngine
 
         internal static IEnumerable<Object> FindAll(Type type, bool includeInactive)
         {
-            foreach (GameObject go in objects.ToArray())
+            // Index loops: the lists may grow while a caller looks at the results.
+            for (int i = 0; i < objects.Count; i++)
             {
+                GameObject go = objects[i];
                 if (go.destroyed || (!includeInactive && !go.activeInHierarchy)) continue;
                 if (type.IsInstanceOfType(go))
                 {
                     yield return go;
                     continue;
                 }
-                foreach (Component c in go.components.ToArray())
+                List<Component> list = go.components;
+                for (int j = 0; j < list.Count; j++)
                 {
+                    Component c = list[j];
                     if (!c.destroyed && type.IsInstanceOfType(c)) yield return c;
                 }
             }
@@ -130,6 +136,7 @@ namespace UnityEngine
             GameObject go = c.gameObjectRef;
             if (go.isAsset) return;
             if (c is MonoBehaviour mb) behaviours.Add(mb);
+            if (c is Collider col) colliders.Add(col);
             if (DeferDepth > 0)
             {
                 deferred.Add(c);
@@ -271,6 +278,13 @@ namespace UnityEngine
                 if (mb.started && !mb.destroyed && mb.enableNotified && mb.enabled) Send(mb, message);
             }
             if (behaviours.Count > 0 && behaviours.Exists(b => b.destroyed)) behaviours.RemoveAll(b => b.destroyed);
+        }
+
+        // Every live collider in the loaded scenes, in creation order.
+        internal static List<Collider> Colliders()
+        {
+            colliders.RemoveAll(c => c.destroyed);
+            return new List<Collider>(colliders);
         }
 
         // Every live behaviour that is active and enabled, in creation order (for other stand-ins).

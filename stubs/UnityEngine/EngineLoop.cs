@@ -11,6 +11,7 @@ namespace UnityEngine
         private static readonly LoopSynchronizationContext context = new LoopSynchronizationContext();
         private static bool firstSceneLoaded;
 
+        private static double[] T = new double[9];
         public static event Action Resetting;
         public static event Action EarlyUpdate;
         public static event Action NetworkTick;
@@ -62,17 +63,21 @@ namespace UnityEngine
             if (QuitRequested) return;
             Within(() =>
             {
+                var sw = System.Diagnostics.Stopwatch.StartNew();
                 Time.Advance();
-                Raise(EarlyUpdate);
-                Scenes.Step();
+                Raise(EarlyUpdate); T[0] += sw.Elapsed.TotalMilliseconds; sw.Restart();
+                Scenes.Step(); T[1] += sw.Elapsed.TotalMilliseconds; sw.Restart();
+                Engine.RunPendingStarts(); T[2] += sw.Elapsed.TotalMilliseconds; sw.Restart();
+                Raise(NetworkTick); T[3] += sw.Elapsed.TotalMilliseconds; sw.Restart();
                 Engine.RunPendingStarts();
-                Raise(NetworkTick);
-                Engine.RunUpdate("Update");
+                Engine.RunUpdate("Update"); T[4] += sw.Elapsed.TotalMilliseconds; sw.Restart();
                 Coroutines.Step();
-                context.RunPending();
-                Engine.RunUpdate("LateUpdate");
-                Raise(Render);
-                Engine.RunPendingDestroys();
+                context.RunPending(); T[5] += sw.Elapsed.TotalMilliseconds; sw.Restart();
+                Engine.RunUpdate("LateUpdate"); T[6] += sw.Elapsed.TotalMilliseconds; sw.Restart();
+                Raise(Render); T[7] += sw.Elapsed.TotalMilliseconds; sw.Restart();
+                Engine.RunPendingDestroys(); T[8] += sw.Elapsed.TotalMilliseconds; sw.Restart();
+                if (Time.frameCount % 6000 == 0) Console.Error.WriteLine($"cast {Physics.CastCount} {Physics.CastMs:0} move {Physics.MoveCount} {Physics.MoveMs:0} find {Object.FindCount} {Object.FindMs:0} ");
+                if (Time.frameCount % 6000 == 0) Console.Error.WriteLine("T " + string.Join(" ", Array.ConvertAll(T, x => ((int)x).ToString())));
             });
         }
 

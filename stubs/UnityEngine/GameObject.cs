@@ -4,16 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum PrimitiveType
-    {
-        Sphere,
-        Capsule,
-        Cylinder,
-        Cube,
-        Plane,
-        Quad
-    }
-
     public sealed class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
@@ -88,18 +78,6 @@ namespace UnityEngine
             if (wasActive == nowActive) return;
             if (nowActive) Engine.Activate(this);
             else Engine.Deactivate(this);
-        }
-
-        public static GameObject CreatePrimitive(PrimitiveType type)
-        {
-            var go = new GameObject(type.ToString());
-            go.AddComponent<MeshFilter>().sharedMesh = Mesh.Primitive(type);
-            go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Universal Render Pipeline/Lit"));
-            if (type == PrimitiveType.Cube)
-            {
-                go.AddComponent<BoxCollider>();
-            }
-            return go;
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -184,16 +162,6 @@ namespace UnityEngine
             return component != null;
         }
 
-        public T[] GetComponents<T>()
-        {
-            var list = new List<T>();
-            foreach (Component c in components)
-            {
-                if (!c.destroyed && c is T t) list.Add(t);
-            }
-            return list.ToArray();
-        }
-
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
         public T GetComponentInChildren<T>(bool includeInactive)
@@ -242,35 +210,6 @@ namespace UnityEngine
                 if (c != null) return c;
             }
             return default;
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            for (Transform t = transformComponent; t is not null; t = t.parentTransform)
-            {
-                if (!includeInactive && !t.gameObject.activeInHierarchy) continue;
-                list.AddRange(t.gameObject.GetComponents<T>());
-            }
-            return list.ToArray();
-        }
-
-        public static GameObject Find(string name)
-        {
-            foreach (GameObject go in Engine.LiveObjects())
-            {
-                if (go.name == name && go.activeInHierarchy) return go;
-            }
-            return null;
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            foreach (GameObject go in Engine.LiveObjects())
-            {
-                if (go.tagValue == tag && go.activeInHierarchy) return go;
-            }
-            return null;
         }
 
         internal override void DestroyNow()

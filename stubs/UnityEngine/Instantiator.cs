@@ -121,7 +121,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(InstanceFields))
                 {
-                    if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) continue;
+                    if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
                     if (typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                     bool serialized = f.IsPublic || f.IsDefined(typeof(SerializeField), true)
                         || f.IsDefined(typeof(SerializeReference), true)
@@ -175,7 +175,7 @@ namespace UnityEngine
                 {
                     foreach (FieldInfo f in t.GetFields(InstanceFields))
                     {
-                        if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) continue;
+                        if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
                         if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
                         if (TryCopyValue(f.GetValue(value), f.FieldType, map, out object fieldCopy)) f.SetValue(copy, fieldCopy);
                     }

@@ -16,19 +16,6 @@ namespace UnityEngine
         Include
     }
 
-    public enum HideFlags
-    {
-        None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
-        DontSave = 52,
-        HideAndDontSave = 61
-    }
-
     public class Object
     {
         private static int nextInstanceId = 1;
@@ -48,8 +35,6 @@ namespace UnityEngine
             get { return objectName; }
             set { objectName = value ?? string.Empty; }
         }
-
-        public HideFlags hideFlags { get; set; }
 
         public int GetInstanceID() => instanceId;
 
@@ -117,12 +102,6 @@ namespace UnityEngine
             Engine.QueueDestroy(obj, t);
         }
 
-        public static void DestroyImmediate(Object obj)
-        {
-            if (IsNull(obj)) return;
-            obj.DestroyNow();
-        }
-
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
@@ -138,13 +117,17 @@ namespace UnityEngine
 
         public static T FindFirstObjectByType<T>() where T : Object => FindFirstObjectByType<T>(FindObjectsInactive.Exclude);
 
+        public static double FindMs; public static int FindCount;
         public static T FindFirstObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
         {
+            var sw = System.Diagnostics.Stopwatch.StartNew(); FindCount++;
+            try {
             foreach (Object o in Engine.FindAll(typeof(T), findObjectsInactive == FindObjectsInactive.Include))
             {
                 return (T)o;
             }
             return null;
+            } finally { FindMs += sw.Elapsed.TotalMilliseconds; }
         }
 
         public static T[] FindObjectsByType<T>() where T : Object =>

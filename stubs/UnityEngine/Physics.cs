@@ -111,14 +111,8 @@ namespace UnityEngine
         public float height { get; set; } = 2f;
         public float radius { get; set; } = 0.5f;
         public float stepOffset { get; set; } = 0.3f;
-        public float slopeLimit { get; set; } = 45f;
-        public float skinWidth { get; set; } = 0.08f;
-        public float minMoveDistance { get; set; } = 0.001f;
-        public bool detectCollisions { get; set; } = true;
-        public bool enableOverlapRecovery { get; set; } = true;
         public bool isGrounded { get; private set; }
         public Vector3 velocity { get; private set; }
-        public CollisionFlags collisionFlags { get; private set; }
 
         public override Bounds bounds
         {
@@ -202,6 +196,7 @@ namespace UnityEngine
                 Debug.LogWarning("CharacterController.Move called on inactive controller");
                 return CollisionFlags.None;
             }
+            var swm = System.Diagnostics.Stopwatch.StartNew(); Physics.MoveCount++;
             Vector3 start = transform.position;
             Vector3 pos = start;
             var flags = CollisionFlags.None;
@@ -214,8 +209,8 @@ namespace UnityEngine
             transform.position = pos;
             float dt = Time.deltaTime > 0f ? Time.deltaTime : Time.FrameStep;
             velocity = (pos - start) / dt;
-            collisionFlags = flags;
             isGrounded = (flags & CollisionFlags.Below) != 0;
+            Physics.MoveMs += swm.Elapsed.TotalMilliseconds;
             return flags;
         }
 
@@ -302,18 +297,9 @@ namespace UnityEngine
     public static class Physics
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
-        public const int AllLayers = -1;
-        public const int IgnoreRaycastLayer = 1 << 2;
 
+        public static double CastMs, MoveMs; public static int CastCount, MoveCount;
         public static bool queriesHitTriggers { get; set; } = true;
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-
-        public static bool Raycast(Vector3 origin, Vector3 direction) =>
-            Raycast(origin, direction, out _, float.PositiveInfinity, DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal);
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-            Raycast(origin, direction, out _, maxDistance, layerMask, queryTriggerInteraction);
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo,
             float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
@@ -324,18 +310,10 @@ namespace UnityEngine
             return hits.Count > 0;
         }
 
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-            Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
-
         public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results,
             float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
             Fill(Cast(origin, direction, 0f, maxDistance, layerMask, queryTriggerInteraction), results);
-
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-            Cast(origin, direction, 0f, maxDistance, layerMask, queryTriggerInteraction).ToArray();
 
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo,
             float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
@@ -362,14 +340,15 @@ namespace UnityEngine
         internal static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, float radius, float maxDistance, int layerMask,
             QueryTriggerInteraction query)
         {
+            var swq = System.Diagnostics.Stopwatch.StartNew(); CastCount++;
+            try {
             var hits = new List<RaycastHit>();
             if (direction.sqrMagnitude < 1e-12f || maxDistance < 0f) return hits;
             Vector3 dir = direction.normalized;
             bool hitTriggers = query == QueryTriggerInteraction.Collide
                 || (query == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
-            foreach (Object o in Engine.FindAll(typeof(Collider), false))
+            foreach (Collider col in Engine.Colliders())
             {
-                var col = (Collider)o;
                 if (!col.Queryable || (col.isTrigger && !hitTriggers)) continue;
                 if ((layerMask & (1 << col.gameObject.layer)) == 0) continue;
                 if (!col.Cast(origin, dir, radius, maxDistance, out float distance, out Vector3 normal)) continue;
@@ -383,15 +362,15 @@ namespace UnityEngine
             }
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
             return hits;
+            } finally { CastMs += swq.Elapsed.TotalMilliseconds; }
         }
 
         internal static List<BoxCollider> SolidBoxes(GameObject except)
         {
             var list = new List<BoxCollider>();
-            foreach (Object o in Engine.FindAll(typeof(BoxCollider), false))
+            foreach (Collider col in Engine.Colliders())
             {
-                var box = (BoxCollider)o;
-                if (box.Queryable && !box.isTrigger && box.gameObject != except) list.Add(box);
+                if (col is BoxCollider box && box.Queryable && !box.isTrigger && box.gameObject != except) list.Add(box);
             }
             return list;
         }

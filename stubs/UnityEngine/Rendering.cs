@@ -52,8 +52,7 @@ namespace UnityEngine.Rendering
             set { pipeline = value; }
         }
 
-        public static RenderPipelineAsset currentRenderPipeline =>
-            QualitySettings.renderPipeline != null ? QualitySettings.renderPipeline : defaultRenderPipeline;
+        public static RenderPipelineAsset currentRenderPipeline => defaultRenderPipeline;
 
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void Hook()
@@ -98,16 +97,10 @@ namespace UnityEngine
     public static class QualitySettings
     {
         public static float lodBias { get; set; } = 1f;
-        public static RenderPipelineAsset renderPipeline { get; set; }
-
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void Hook()
         {
-            EngineLoop.Resetting += () =>
-            {
-                lodBias = 1f;
-                renderPipeline = null;
-            };
+            EngineLoop.Resetting += () => lodBias = 1f;
         }
     }
 
@@ -244,13 +237,9 @@ namespace UnityEngine
 
         public Color GetColor(int nameID) => values.TryGetValue(nameID, out object v) && v is Color c ? c : Color.white;
 
-        public void SetTexture(string name, Texture value) => values[Shader.PropertyToID(name)] = value;
-
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
 
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
 
         internal override Object CloneAsset() => new Material(this);
     }
@@ -298,23 +287,15 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
-            format = textureFormat;
             pixels = new Color32[width * height];
         }
 
-        public TextureFormat format { get; }
 
         public void SetPixels32(Color32[] colors)
         {
             if (colors.Length != pixels.Length) throw new ArgumentException("Array size must match the texture size");
             Array.Copy(colors, pixels, colors.Length);
         }
-
-        public Color32[] GetPixels32() => (Color32[])pixels.Clone();
-
-        public void SetPixel(int x, int y, Color color) => pixels[y * width + x] = color;
-
-        public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
 
         public void Apply()
         {
@@ -336,7 +317,6 @@ namespace UnityEngine
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
         public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
         public Vector4 border { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
@@ -352,7 +332,6 @@ namespace UnityEngine
                 texture = texture,
                 rect = rect,
                 pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
-                pixelsPerUnit = pixelsPerUnit,
                 border = border,
                 name = texture != null ? texture.name : "Sprite"
             };
@@ -417,8 +396,6 @@ namespace UnityEngine
             get { return (int[])triangleArray.Clone(); }
             set { triangleArray = (int[])value.Clone(); }
         }
-        public Vector3[] normals => (Vector3[])normalArray.Clone();
-        public int vertexCount => vertexArray.Length;
 
         public void SetVertices(Vector3[] inVertices) => vertexArray = (Vector3[])inVertices.Clone();
 
@@ -459,19 +436,6 @@ namespace UnityEngine
             bounds = b;
         }
 
-        internal static Mesh Primitive(PrimitiveType type)
-        {
-            Vector3 size = type switch
-            {
-                PrimitiveType.Plane => new Vector3(10f, 0f, 10f),
-                PrimitiveType.Quad => new Vector3(1f, 1f, 0f),
-                PrimitiveType.Capsule => new Vector3(1f, 2f, 1f),
-                PrimitiveType.Cylinder => new Vector3(1f, 2f, 1f),
-                _ => Vector3.one
-            };
-            return new Mesh { name = type.ToString(), bounds = new Bounds(Vector3.zero, size) };
-        }
-
         internal override Object CloneAsset()
         {
             var copy = (Mesh)base.CloneAsset();
@@ -501,8 +465,6 @@ namespace UnityEngine
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
         public int sortingOrder { get; set; }
-
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
 
         public Material sharedMaterial
         {
@@ -580,8 +542,6 @@ namespace UnityEngine
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
     }
 
     public struct GradientColorKey
@@ -622,28 +582,6 @@ namespace UnityEngine
             this.alphaKeys = (GradientAlphaKey[])alphaKeys.Clone();
         }
 
-        public Color Evaluate(float time)
-        {
-            Color c = Sample(colorKeys, time, k => k.time, k => k.color);
-            c.a = Sample(alphaKeys, time, k => k.time, k => new Color(0f, 0f, 0f, k.alpha)).a;
-            return c;
-        }
-
-        private static Color Sample<T>(T[] keys, float time, Func<T, float> at, Func<T, Color> value)
-        {
-            if (keys.Length == 0) return Color.white;
-            if (time <= at(keys[0])) return value(keys[0]);
-            for (int i = 1; i < keys.Length; i++)
-            {
-                if (time <= at(keys[i]))
-                {
-                    float span = at(keys[i]) - at(keys[i - 1]);
-                    float t = span > 0f ? (time - at(keys[i - 1])) / span : 0f;
-                    return Color.Lerp(value(keys[i - 1]), value(keys[i]), t);
-                }
-            }
-            return value(keys[keys.Length - 1]);
-        }
     }
 
     public sealed class LineRenderer : Renderer
@@ -666,8 +604,6 @@ namespace UnityEngine
 
         public void SetPosition(int index, Vector3 position) => points[index] = position;
 
-        public Vector3 GetPosition(int index) => points[index];
-
         internal override Bounds LocalBounds()
         {
             if (points.Length == 0) return new Bounds(Vector3.zero, Vector3.zero);
@@ -683,7 +619,6 @@ namespace UnityEngine
         public float time { get; set; } = 5f;
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
-        public bool emitting { get; set; } = true;
         public Gradient colorGradient { get; set; } = new Gradient();
 
         public void Clear()
@@ -703,27 +638,12 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
     }
 
-    public enum CameraClearFlags
-    {
-        Skybox = 1,
-        SolidColor = 2,
-        Depth = 3,
-        Nothing = 4
-    }
-
     public sealed class Camera : Behaviour
     {
         private float[] cullDistances = new float[32];
 
-        public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public bool layerCullSpherical { get; set; }
-        public int cullingMask { get; set; } = -1;
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public float depth { get; set; }
-        public float aspect => (float)Screen.width / Screen.height;
 
         // The enabled camera tagged MainCamera.
         public static Camera main
@@ -733,7 +653,7 @@ namespace UnityEngine
                 foreach (Object o in Engine.FindAll(typeof(Camera), false))
                 {
                     var cam = (Camera)o;
-                    if (cam.enabled && cam.CompareTag("MainCamera")) return cam;
+                    if (cam.enabled && cam.gameObject.CompareTag("MainCamera")) return cam;
                 }
                 return null;
             }
@@ -750,16 +670,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector3 WorldToScreenPoint(Vector3 position)
-        {
-            Transform t = transform;
-            Vector3 local = t.InverseTransformDirection(position - t.position);
-            float halfHeight = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-            float z = local.z;
-            float nx = z != 0f ? local.x / (z * halfHeight * aspect) : 0f;
-            float ny = z != 0f ? local.y / (z * halfHeight) : 0f;
-            return new Vector3((nx + 1f) * 0.5f * Screen.width, (ny + 1f) * 0.5f * Screen.height, z);
-        }
     }
 
     public static class Gizmos
@@ -778,8 +688,5 @@ namespace UnityEngine
         {
         }
 
-        public static void DrawWireCube(Vector3 center, Vector3 size)
-        {
-        }
     }
 }

@@ -22,20 +22,9 @@ namespace UnityEngine.SceneManagement
         public int handle => data?.handle ?? 0;
         public string name => data?.name;
         public int buildIndex => data?.buildIndex ?? -1;
-        public bool isLoaded => data != null && data.isLoaded;
-        public string path => data == null ? null : "Assets/Scenes/" + data.name + ".unity";
 
         public bool IsValid() => data != null;
 
-        public GameObject[] GetRootGameObjects()
-        {
-            var list = new List<GameObject>();
-            foreach (GameObject go in Engine.LiveObjects())
-            {
-                if (go.sceneData == data && go.transform.parent == null) list.Add(go);
-            }
-            return list.ToArray();
-        }
 
         public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
         public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
@@ -47,11 +36,6 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
-        public static event Action<Scene, Scene> activeSceneChanged;
-
-        public static int sceneCount => Engine.ActiveScene != null ? 1 : 0;
-        public static int sceneCountInBuildSettings => Scenes.Count;
 
         public static Scene GetActiveScene() => new Scene(Engine.ActiveSceneOrDefault());
 
@@ -78,26 +62,14 @@ namespace UnityEngine.SceneManagement
         internal static void Clear()
         {
             sceneLoaded = null;
-            sceneUnloaded = null;
-            activeSceneChanged = null;
         }
 
-        internal static void RaiseLoaded(Scene previous, Scene scene)
+        internal static void RaiseLoaded(Scene scene)
         {
-            if (previous.IsValid()) sceneUnloaded?.Invoke(previous);
-            activeSceneChanged?.Invoke(previous, scene);
             sceneLoaded?.Invoke(scene, LoadSceneMode.Single);
         }
     }
 
-    public static class SceneUtility
-    {
-        public static int GetBuildIndexByScenePath(string scenePath)
-        {
-            string file = System.IO.Path.GetFileNameWithoutExtension(scenePath ?? string.Empty);
-            return Scenes.Registered(file)?.buildIndex ?? -1;
-        }
-    }
 }
 
 namespace UnityEngine
@@ -124,8 +96,6 @@ namespace UnityEngine
 
         private static readonly Dictionary<string, Entry> byName = new Dictionary<string, Entry>();
         private static readonly List<Load> loads = new List<Load>();
-
-        internal static int Count => byName.Count;
 
         internal static void Clear()
         {
@@ -187,9 +157,8 @@ namespace UnityEngine
 
         internal static void Build(Entry entry)
         {
-            Scene previous = Engine.ActiveScene != null ? new Scene(Engine.ActiveScene) : default;
             SceneData data = Engine.BuildScene(entry.name, entry.buildIndex, entry.build);
-            SceneManager.RaiseLoaded(previous, new Scene(data));
+            SceneManager.RaiseLoaded(new Scene(data));
         }
     }
 }

@@ -3,21 +3,18 @@ namespace UnityEngine
 {
     public static class Time
     {
-        public const float FrameStep = 1f / 60f;
+        internal const float FrameStep = 1f / 60f;
 
         private static double unscaled;
         private static double scaled;
         private static float levelLoadTime;
 
-        public static float timeScale { get; set; } = 1f;
         public static float time => (float)scaled;
         public static float deltaTime { get; private set; }
         public static float unscaledTime => (float)unscaled;
         public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup => (float)unscaled;
         public static float timeSinceLevelLoad => time - levelLoadTime;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float smoothDeltaTime => deltaTime;
         public static int frameCount { get; private set; }
 
         internal static void Reset()
@@ -25,7 +22,6 @@ namespace UnityEngine
             unscaled = 0;
             scaled = 0;
             levelLoadTime = 0f;
-            timeScale = 1f;
             deltaTime = 0f;
             unscaledDeltaTime = 0f;
             frameCount = 0;
@@ -35,7 +31,7 @@ namespace UnityEngine
         {
             frameCount++;
             unscaledDeltaTime = FrameStep;
-            deltaTime = FrameStep * timeScale;
+            deltaTime = FrameStep;
             unscaled += FrameStep;
             scaled += deltaTime;
         }

@@ -10,15 +10,13 @@ namespace UnityEngine
         Self
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform parentTransform;
         internal readonly List<Transform> children = new List<Transform>();
         internal Vector3 localPositionValue = Vector3.zero;
         internal Quaternion localRotationValue = Quaternion.identity;
         internal Vector3 localScaleValue = Vector3.one;
-
-        public bool hasChanged { get; set; }
 
         public Transform parent
         {
@@ -40,24 +38,22 @@ namespace UnityEngine
 
         public Transform GetChild(int index) => children[index];
 
-        public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
-
         public Vector3 localPosition
         {
             get { return localPositionValue; }
-            set { localPositionValue = value; hasChanged = true; }
+            set { localPositionValue = value; }
         }
 
         public Quaternion localRotation
         {
             get { return localRotationValue; }
-            set { localRotationValue = value.normalized; hasChanged = true; }
+            set { localRotationValue = value.normalized; }
         }
 
         public Vector3 localScale
         {
             get { return localScaleValue; }
-            set { localScaleValue = value; hasChanged = true; }
+            set { localScaleValue = value; }
         }
 
         public Vector3 localEulerAngles
@@ -93,28 +89,14 @@ namespace UnityEngine
             set { rotation = Quaternion.LookRotation(value); }
         }
 
-        public Vector3 right
-        {
-            get { return rotation * Vector3.right; }
-            set { rotation = Quaternion.FromToRotation(Vector3.right, value); }
-        }
+        public Vector3 right => rotation * Vector3.right;
 
-        public Vector3 up
-        {
-            get { return rotation * Vector3.up; }
-            set { rotation = Quaternion.FromToRotation(Vector3.up, value); }
-        }
+        public Vector3 up => rotation * Vector3.up;
 
         public void SetPositionAndRotation(Vector3 newPosition, Quaternion newRotation)
         {
             position = newPosition;
             rotation = newRotation;
-        }
-
-        public void SetLocalPositionAndRotation(Vector3 newPosition, Quaternion newRotation)
-        {
-            localPosition = newPosition;
-            localRotation = newRotation;
         }
 
         public Vector3 TransformPoint(Vector3 p)
@@ -136,46 +118,11 @@ namespace UnityEngine
 
         public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
 
-        public Vector3 TransformVector(Vector3 vector) => rotation * Vector3.Scale(lossyScale, vector);
-
-        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
-
-        public void Translate(Vector3 translation, Space relativeTo)
-        {
-            position += relativeTo == Space.World ? translation : TransformDirection(translation);
-        }
-
-        public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
-
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) localRotation = localRotationValue * q;
-            else rotation = q * rotation;
-        }
-
-        public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
-
-        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo) =>
-            Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
-
-        public void Rotate(Vector3 axis, float angle) => Rotate(axis, angle, Space.Self);
-
         public void Rotate(Vector3 axis, float angle, Space relativeTo)
         {
             Quaternion q = Quaternion.AngleAxis(angle, axis);
             if (relativeTo == Space.Self) localRotation = localRotationValue * q;
             else rotation = q * rotation;
-        }
-
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-
-        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            Vector3 d = worldPosition - position;
-            if (d.sqrMagnitude > 1e-12f) rotation = Quaternion.LookRotation(d, worldUp);
         }
 
         public void SetParent(Transform p) => SetParent(p, true);
@@ -255,15 +202,6 @@ namespace UnityEngine
             List<Transform> list = parentTransform.children;
             list.Remove(this);
             list.Insert(Mathf.Clamp(index, 0, list.Count), this);
-        }
-
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-
-        public void DetachChildren()
-        {
-            foreach (Transform child in children.ToArray()) child.SetParent(null, true);
         }
 
         // A RectTransform added to a game object takes the plain Transform's place.

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's small value types: Bounds, Rect, LayerMask, Resolution, Ray (the engine cannot be had here).
+// Stand-in for UnityEngine's small value types: Bounds, Rect, LayerMask, Resolution (the engine cannot be had here).
 using System;
 using System.Collections.Generic;
 
@@ -68,10 +68,6 @@ namespace UnityEngine
         public Vector2 position => new Vector2(x, y);
         public Vector2 size => new Vector2(width, height);
         public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
-        public float xMin => x;
-        public float yMin => y;
-        public float xMax => x + width;
-        public float yMax => y + height;
 
         public bool Contains(Vector2 p) => p.x >= x && p.x < x + width && p.y >= y && p.y < y + height;
     }
@@ -104,55 +100,16 @@ namespace UnityEngine
         public static int NameToLayer(string layerName) =>
             layerName != null && Layers.TryGetValue(layerName, out int layer) ? layer : -1;
 
-        public static string LayerToName(int layer)
-        {
-            foreach (var pair in Layers)
-            {
-                if (pair.Value == layer) return pair.Key;
-            }
-            return string.Empty;
-        }
 
-        public static int GetMask(params string[] layerNames)
-        {
-            int m = 0;
-            foreach (string n in layerNames)
-            {
-                int l = NameToLayer(n);
-                if (l >= 0) m |= 1 << l;
-            }
-            return m;
-        }
     }
 
     public struct Resolution
     {
         public int width { get; set; }
         public int height { get; set; }
-        public RefreshRate refreshRateRatio { get; set; }
 
         public override string ToString() => $"{width} x {height}";
     }
 
-    public struct RefreshRate
-    {
-        public uint numerator;
-        public uint denominator;
 
-        public double value => denominator == 0 ? 0 : (double)numerator / denominator;
-    }
-
-    public struct Ray
-    {
-        public Vector3 origin { get; set; }
-        public Vector3 direction { get; set; }
-
-        public Ray(Vector3 origin, Vector3 direction)
-        {
-            this.origin = origin;
-            this.direction = direction.normalized;
-        }
-
-        public Vector3 GetPoint(float distance) => origin + direction * distance;
-    }
 }

@@ -1,0 +1,77 @@
+using System;
+using System.IO;
+using System.Linq;
+using DradeNor.Example;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace DradeNor.Tests
+{
+    /// <summary>
+    /// Each test starts from a clean engine: no objects, a fresh PlayerPrefs file, signed out,
+    /// a seeded Random, the game booted at its first scene as the start boots it.
+    /// </summary>
+    public abstract class GameTest : IDisposable
+    {
+        private readonly string prefsDir = Path.Combine(Path.GetTempPath(), "dradenor-tests-" + Guid.NewGuid().ToString("N"));
+
+        protected GameTest()
+        {
+            Directory.CreateDirectory(prefsDir);
+            Environment.SetEnvironmentVariable("DRADENOR_PREFS", Path.Combine(prefsDir, "prefs.json"));
+            UnityEngine.Random.InitState(1234);
+        }
+
+        /// <summary>Boots the game; <paramref name="onSceneBuilt"/> may change a scene's objects before they wake.</summary>
+        protected static void Boot(Action<string> onSceneBuilt = null)
+        {
+            Game.Boot(onSceneBuilt);
+        }
+
+        protected static void Do(params string[] commands)
+        {
+            foreach (string command in commands)
+            {
+                Game.Do(command);
+            }
+        }
+
+        protected static void Run(float seconds) => EngineLoop.Run(seconds);
+
+        protected static string Screen() => Game.Screen();
+
+        /// <summary>Runs frames until the condition holds, failing after the given simulated time.</summary>
+        protected static void RunUntil(Func<bool> condition, float seconds, string what)
+        {
+            for (float t = 0f; t < seconds; t += 1f / 60f)
+            {
+                if (condition())
+                {
+                    return;
+                }
+
+                EngineLoop.Frame();
+            }
+
+            Assert.True(condition(), "timed out waiting for " + what + "\n" + Screen());
+        }
+
+        protected static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindAnyObjectByType<T>();
+
+        protected static T[] FindAll<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectsByType<T>(FindObjectsSortMode.None);
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            try
+            {
+                Directory.Delete(prefsDir, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+    }
+}
