@@ -1,6 +1,7 @@
 using System;
 using System.IO;
-using System.Linq;
+using System.Reflection;
+using DradeNor.Networking;
 using DradeNor.Example;
 using UnityEngine;
 using Xunit;
@@ -22,6 +23,8 @@ namespace DradeNor.Tests
             Directory.CreateDirectory(prefsDir);
             Environment.SetEnvironmentVariable("DRADENOR_PREFS", Path.Combine(prefsDir, "prefs.json"));
             UnityEngine.Random.InitState(1234);
+            // A fresh process would start with no sign-in task cached.
+            typeof(PlayerProfile).GetField("signIn", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
         /// <summary>Boots the game; <paramref name="onSceneBuilt"/> may change a scene's objects before they wake.</summary>

@@ -6,7 +6,6 @@ namespace UnityEngine
 {
     public static class Application
     {
-
         public static void Quit()
         {
             if (EngineLoop.QuitRequested) return;
@@ -14,7 +13,6 @@ namespace UnityEngine
         }
 
         public static bool CanStreamedLevelBeLoaded(string levelName) => Scenes.Registered(levelName) != null;
-
     }
 
     public enum FullScreenMode

@@ -85,8 +85,9 @@ namespace UnityEngine
             enabledFlag = value;
         }
 
-        public bool isActiveAndEnabled => !destroyed && enabledFlag && gameObjectRef is not null && gameObjectRef.activeInHierarchy
-            && awoken;
+        // True from OnEnable on (not yet in Awake), as in the engine.
+        public bool isActiveAndEnabled => !destroyed && enabledFlag && enableNotified && gameObjectRef is not null
+            && gameObjectRef.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour

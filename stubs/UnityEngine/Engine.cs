@@ -31,6 +31,16 @@ namespace UnityEngine
         internal static SceneData BuildingScene;
         private static SceneData dontDestroyScene;
 
+        internal static void Quit()
+        {
+            // As on quitting: every live root gets OnDisable and OnDestroy, so game code lets go
+            // of its static lists and events before the next start.
+            foreach (GameObject go in objects.ToArray())
+            {
+                if (!go.isAsset && !go.destroyed && go.transform.parentTransform is null) DestroyGameObject(go);
+            }
+        }
+
         internal static void Clear()
         {
             foreach (GameObject go in objects.ToArray())

@@ -11,7 +11,6 @@ namespace UnityEngine
         private static readonly LoopSynchronizationContext context = new LoopSynchronizationContext();
         private static bool firstSceneLoaded;
 
-        private static double[] T = new double[9];
         public static event Action Resetting;
         public static event Action EarlyUpdate;
         public static event Action NetworkTick;
@@ -25,6 +24,8 @@ namespace UnityEngine
         {
             Within(() =>
             {
+                Engine.Quit();
+                context.RunPending();
                 Resetting?.Invoke();
                 Engine.Clear();
                 Coroutines.Clear();
@@ -63,21 +64,19 @@ namespace UnityEngine
             if (QuitRequested) return;
             Within(() =>
             {
-                var sw = System.Diagnostics.Stopwatch.StartNew();
                 Time.Advance();
-                Raise(EarlyUpdate); T[0] += sw.Elapsed.TotalMilliseconds; sw.Restart();
-                Scenes.Step(); T[1] += sw.Elapsed.TotalMilliseconds; sw.Restart();
-                Engine.RunPendingStarts(); T[2] += sw.Elapsed.TotalMilliseconds; sw.Restart();
-                Raise(NetworkTick); T[3] += sw.Elapsed.TotalMilliseconds; sw.Restart();
+                Raise(EarlyUpdate);
+                Scenes.Step();
                 Engine.RunPendingStarts();
-                Engine.RunUpdate("Update"); T[4] += sw.Elapsed.TotalMilliseconds; sw.Restart();
+                Raise(NetworkTick);
+                // Objects spawned in the tick start before their first Update, as the engine's do.
+                Engine.RunPendingStarts();
+                Engine.RunUpdate("Update");
                 Coroutines.Step();
-                context.RunPending(); T[5] += sw.Elapsed.TotalMilliseconds; sw.Restart();
-                Engine.RunUpdate("LateUpdate"); T[6] += sw.Elapsed.TotalMilliseconds; sw.Restart();
-                Raise(Render); T[7] += sw.Elapsed.TotalMilliseconds; sw.Restart();
-                Engine.RunPendingDestroys(); T[8] += sw.Elapsed.TotalMilliseconds; sw.Restart();
-                if (Time.frameCount % 6000 == 0) Console.Error.WriteLine($"cast {Physics.CastCount} {Physics.CastMs:0} move {Physics.MoveCount} {Physics.MoveMs:0} find {Object.FindCount} {Object.FindMs:0} ");
-                if (Time.frameCount % 6000 == 0) Console.Error.WriteLine("T " + string.Join(" ", Array.ConvertAll(T, x => ((int)x).ToString())));
+                context.RunPending();
+                Engine.RunUpdate("LateUpdate");
+                Raise(Render);
+                Engine.RunPendingDestroys();
             });
         }
 

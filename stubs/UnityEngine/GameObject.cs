@@ -145,7 +145,15 @@ namespace UnityEngine
             components.Remove(component);
         }
 
-        public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
+        public T GetComponent<T>()
+        {
+            List<Component> list = components;
+            for (int i = 0; i < list.Count; i++)
+            {
+                if (list[i] is T match && !list[i].destroyed) return match;
+            }
+            return default;
+        }
 
         public Component GetComponent(Type type)
         {

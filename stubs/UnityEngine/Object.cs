@@ -117,17 +117,13 @@ namespace UnityEngine
 
         public static T FindFirstObjectByType<T>() where T : Object => FindFirstObjectByType<T>(FindObjectsInactive.Exclude);
 
-        public static double FindMs; public static int FindCount;
         public static T FindFirstObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
         {
-            var sw = System.Diagnostics.Stopwatch.StartNew(); FindCount++;
-            try {
             foreach (Object o in Engine.FindAll(typeof(T), findObjectsInactive == FindObjectsInactive.Include))
             {
                 return (T)o;
             }
             return null;
-            } finally { FindMs += sw.Elapsed.TotalMilliseconds; }
         }
 
         public static T[] FindObjectsByType<T>() where T : Object =>

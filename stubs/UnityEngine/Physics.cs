@@ -196,7 +196,6 @@ namespace UnityEngine
                 Debug.LogWarning("CharacterController.Move called on inactive controller");
                 return CollisionFlags.None;
             }
-            var swm = System.Diagnostics.Stopwatch.StartNew(); Physics.MoveCount++;
             Vector3 start = transform.position;
             Vector3 pos = start;
             var flags = CollisionFlags.None;
@@ -210,7 +209,6 @@ namespace UnityEngine
             float dt = Time.deltaTime > 0f ? Time.deltaTime : Time.FrameStep;
             velocity = (pos - start) / dt;
             isGrounded = (flags & CollisionFlags.Below) != 0;
-            Physics.MoveMs += swm.Elapsed.TotalMilliseconds;
             return flags;
         }
 
@@ -298,7 +296,6 @@ namespace UnityEngine
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
 
-        public static double CastMs, MoveMs; public static int CastCount, MoveCount;
         public static bool queriesHitTriggers { get; set; } = true;
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo,
@@ -340,8 +337,6 @@ namespace UnityEngine
         internal static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, float radius, float maxDistance, int layerMask,
             QueryTriggerInteraction query)
         {
-            var swq = System.Diagnostics.Stopwatch.StartNew(); CastCount++;
-            try {
             var hits = new List<RaycastHit>();
             if (direction.sqrMagnitude < 1e-12f || maxDistance < 0f) return hits;
             Vector3 dir = direction.normalized;
@@ -362,7 +357,6 @@ namespace UnityEngine
             }
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
             return hits;
-            } finally { CastMs += swq.Elapsed.TotalMilliseconds; }
         }
 
         internal static List<BoxCollider> SolidBoxes(GameObject except)
