@@ -119,11 +119,12 @@ namespace DradeNor.Example
             island.transform.position = new Vector3(0f, -5f, 0f);
             island.transform.localScale = new Vector3(220f, 10f, 220f);
 
-            // The lake around it: a plane a little below the island's top.
+            // The lake around it: a plane a little below the island's top (more than the
+            // metre GameLauncher wants between dry land and the water line).
             var lake = Root("Lake", typeof(WaterHazard));
             var surface = Art.Model("Water Surface", lake.transform, Art.Lit("Water"));
             surface.transform.localScale = new Vector3(400f, 0.01f, 400f);
-            lake.transform.position = new Vector3(0f, -1f, 0f);
+            lake.transform.position = new Vector3(0f, -2f, 0f);
 
             SpawnPoints(8, 8f);
             Network(camera, dropHeight: null);
