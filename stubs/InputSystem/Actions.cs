@@ -323,19 +323,6 @@ namespace UnityEngine.InputSystem
             return false;
         }
 
-        public bool WasReleasedThisFrame()
-        {
-            if (!enabled) return false;
-            foreach (Binding binding in bindings)
-            {
-                foreach (InputControl control in binding.Controls())
-                {
-                    if (control is ButtonControl button && button.wasReleasedThisFrame) return true;
-                }
-            }
-            return false;
-        }
-
         public override string ToString()
         {
             return actionMap == null ? name : actionMap.name + "/" + name;

@@ -34,12 +34,11 @@ namespace UnityEngine.InputSystem
     }
 
     // A button's state as latched at the start of the frame: held, and whether it went
-    // down or up during the events of this frame.
+    // down during the events of this frame.
     public class ButtonControl : InputControl<float>
     {
         private bool pressed;
         private int pressedFrame = -1;
-        private int releasedFrame = -1;
 
         internal ButtonControl(InputDevice device, string name) : base(device, name)
         {
@@ -48,8 +47,6 @@ namespace UnityEngine.InputSystem
         public virtual bool isPressed => pressed;
 
         public virtual bool wasPressedThisFrame => pressedFrame == InputUpdate.count;
-
-        public virtual bool wasReleasedThisFrame => releasedFrame == InputUpdate.count;
 
         public override float ReadValue()
         {
@@ -66,7 +63,6 @@ namespace UnityEngine.InputSystem
             if (down == pressed) return;
             pressed = down;
             if (down) pressedFrame = InputUpdate.count;
-            else releasedFrame = InputUpdate.count;
         }
     }
 
@@ -74,10 +70,7 @@ namespace UnityEngine.InputSystem
     {
         internal KeyControl(InputDevice device, string name, Key key) : base(device, name)
         {
-            keyCode = key;
         }
-
-        public Key keyCode { get; }
     }
 
     // Any key on the keyboard: held while one is, pressed when one goes down.
@@ -104,15 +97,6 @@ namespace UnityEngine.InputSystem
             get
             {
                 foreach (KeyControl key in keyboard.allKeys) if (key.wasPressedThisFrame) return true;
-                return false;
-            }
-        }
-
-        public override bool wasReleasedThisFrame
-        {
-            get
-            {
-                foreach (KeyControl key in keyboard.allKeys) if (key.wasReleasedThisFrame) return true;
                 return false;
             }
         }

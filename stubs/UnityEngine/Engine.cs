@@ -91,14 +91,6 @@ namespace UnityEngine
             foreach (Transform child in go.transform.children) MoveToScene(child.gameObject, scene);
         }
 
-        internal static IEnumerable<GameObject> LiveObjects()
-        {
-            foreach (GameObject go in objects.ToArray())
-            {
-                if (!go.destroyed) yield return go;
-            }
-        }
-
         internal static int RootIndex(Transform t)
         {
             int i = 0;
@@ -298,16 +290,6 @@ namespace UnityEngine
         }
 
         // Every live behaviour that is active and enabled, in creation order (for other stand-ins).
-        internal static List<MonoBehaviour> ActiveBehaviours()
-        {
-            var list = new List<MonoBehaviour>();
-            foreach (MonoBehaviour mb in behaviours)
-            {
-                if (!mb.destroyed && mb.enableNotified && mb.enabled) list.Add(mb);
-            }
-            return list;
-        }
-
         internal static void Send(Component c, string message)
         {
             MethodInfo m = FindMessage(c.GetType(), message);

@@ -18,8 +18,6 @@ namespace UnityEngine
 
         public static bool QuitRequested { get; internal set; }
 
-        public static int FrameCount => Time.frameCount;
-
         public static void Reset()
         {
             Within(() =>

@@ -207,12 +207,6 @@ namespace UnityEngine
             set { SetColor(HasProperty("_BaseColor") ? "_BaseColor" : "_Color", value); }
         }
 
-        public Texture mainTexture
-        {
-            get { return values.TryGetValue(Shader.PropertyToID("_MainTex"), out object t) ? t as Texture : null; }
-            set { values[Shader.PropertyToID("_MainTex")] = value; }
-        }
-
         public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
 
         public bool HasProperty(int nameID) => shader != null && shader.properties.Contains(nameID);

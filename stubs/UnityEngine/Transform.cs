@@ -56,12 +56,6 @@ namespace UnityEngine
             set { localScaleValue = value; }
         }
 
-        public Vector3 localEulerAngles
-        {
-            get { return localRotationValue.eulerAngles; }
-            set { localRotation = Quaternion.Euler(value); }
-        }
-
         public Vector3 position
         {
             get { return parentTransform is null ? localPositionValue : parentTransform.TransformPoint(localPositionValue); }
@@ -113,8 +107,6 @@ namespace UnityEngine
         }
 
         private static float Div(float a, float b) => b == 0f ? 0f : a / b;
-
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
 
         public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
 

@@ -100,7 +100,6 @@ namespace Unity.Services.Vivox
 
         public string PlayerId { get; }
         public string DisplayName { get; }
-        public bool IsSelf => true;
         public bool SpeechDetected => hearsAudio && !service.IsInputDeviceMuted && StandInMicrophone.Level > 0f;
     }
 

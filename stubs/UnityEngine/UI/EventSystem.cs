@@ -23,13 +23,7 @@ namespace UnityEngine.EventSystems
     {
         public BaseEventData(EventSystem eventSystem)
         {
-            currentInputModule = eventSystem != null ? eventSystem.GetComponent<BaseInputModule>() : null;
-            selectedObject = eventSystem != null ? eventSystem.currentSelectedGameObject : null;
         }
-
-        public BaseInputModule currentInputModule { get; }
-
-        public GameObject selectedObject { get; set; }
     }
 
     [RequireComponent(typeof(EventSystem))]

@@ -10,9 +10,6 @@ namespace UnityEngine.UI
         public Color normalColor { get; set; }
         public Color highlightedColor { get; set; }
         public Color pressedColor { get; set; }
-        public Color selectedColor { get; set; }
-        public Color disabledColor { get; set; }
-        public float colorMultiplier { get; set; }
         public float fadeDuration { get; set; }
 
         public static ColorBlock defaultColorBlock => new ColorBlock
@@ -20,9 +17,6 @@ namespace UnityEngine.UI
             normalColor = new Color(1f, 1f, 1f, 1f),
             highlightedColor = new Color(0.96f, 0.96f, 0.96f, 1f),
             pressedColor = new Color(0.78f, 0.78f, 0.78f, 1f),
-            selectedColor = new Color(0.96f, 0.96f, 0.96f, 1f),
-            disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f),
-            colorMultiplier = 1f,
             fadeDuration = 0.1f,
         };
     }

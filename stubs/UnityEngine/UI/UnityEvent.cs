@@ -16,16 +16,6 @@ namespace UnityEngine.Events
             if (call != null) listeners.Add(call);
         }
 
-        public void RemoveListener(UnityAction call)
-        {
-            listeners.Remove(call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            listeners.Clear();
-        }
-
         public void Invoke()
         {
             // A copy, so a listener may add or remove listeners while being called.
@@ -40,16 +30,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call)
         {
             if (call != null) listeners.Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            listeners.Remove(call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            listeners.Clear();
         }
 
         public void Invoke(T0 arg0)
