@@ -3,9 +3,7 @@ using System.Linq;
 using DradeNor.Example;
 using DradeNor.Gameplay;
 using DradeNor.Networking;
-using Fusion;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace DradeNor.Tests
@@ -15,21 +13,17 @@ namespace DradeNor.Tests
         /// <summary>Opens the match scene on the ground with one bot from the BotDirector, and returns it.</summary>
         private static PlayerSize MatchWithOneBot(Action onBuilt)
         {
-            Boot(scene =>
+            OpenMatch(() =>
             {
-                if (scene != "GameScene") return;
                 Game.Set(Find<GameLauncher>(), "dropHeight", 0f);
                 Game.Set(Find<BotDirector>(), "fillToPlayers", 2);
                 Game.Set(Find<BotDirector>(), "spawnDelay", 0.1f);
                 onBuilt();
             });
-            SceneManager.LoadScene("GameScene");
             RunUntil(() => FindAll<BotBrain>().Any(b => b.IsBot), 2f, "the bot");
             Run(0.5f);
             return FindAll<BotBrain>().Single(b => b.IsBot).GetComponent<PlayerSize>();
         }
-
-        private static void Put(PlayerSize who, Vector3 at) => who.GetComponent<NetworkCharacterController>().Teleport(at);
 
         private static float Flat(Vector3 v) => new Vector2(v.x, v.z).magnitude;
 
@@ -39,7 +33,7 @@ namespace DradeNor.Tests
             var bot = MatchWithOneBot(() => Game.Set(Find<MatchManager>(), "landingGrace", 1f));
             var me = PlayerSize.Local;
             bot.GetComponent<BotBrain>().SetSkill(BotBrain.Skill.Deadly);
-            Put(bot, me.transform.position + new Vector3(0f, 0f, 8f));
+            Teleport(bot, me.transform.position + new Vector3(0f, 0f, 8f));
             bot.Grow(0.5f);
             me.Grow(0.5f);
 
@@ -55,7 +49,7 @@ namespace DradeNor.Tests
         {
             var bot = MatchWithOneBot(() => Game.Set(Find<FireStorm>(), "startRadius", 20f));
             var centre = FireStorm.Instance.Center;
-            Put(bot, centre + new Vector3(50f, 0.1f, 0f));
+            Teleport(bot, centre + new Vector3(50f, 0.1f, 0f));
             Run(1.5f);
             Vector3 to = bot.transform.position - centre;
             Assert.True(Flat(to) < 34f, "sprinted inward: " + bot.transform.position);
@@ -72,7 +66,7 @@ namespace DradeNor.Tests
             });
             var food = FoodPickup.All.Single();
             Vector3 at = food.transform.position;
-            Put(bot, new Vector3(at.x + 10f, 0.1f, at.z));
+            Teleport(bot, new Vector3(at.x + 10f, 0.1f, at.z));
 
             RunUntil(() => food == null, 3f, "the bot to eat");
             Assert.True(bot.Size > bot.StartSize);

@@ -4,9 +4,7 @@ using DradeNor.Example;
 using DradeNor.Gameplay;
 using DradeNor.Networking;
 using DradeNor.Player;
-using Fusion;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace DradeNor.Tests
@@ -16,13 +14,11 @@ namespace DradeNor.Tests
         /// <summary>Boots and opens the match scene directly, as GameLauncher allows, with no bots unless asked.</summary>
         private static void EnterMatch(Action onBuilt)
         {
-            Boot(scene =>
+            OpenMatch(() =>
             {
-                if (scene != "GameScene") return;
                 Game.Set(Find<BotDirector>(), "spawnDelay", 1000f);
                 onBuilt();
             });
-            SceneManager.LoadScene("GameScene");
             RunUntil(() => PlayerSize.Local != null, 3f, "the local character");
         }
 
@@ -79,7 +75,7 @@ namespace DradeNor.Tests
             });
             var me = PlayerSize.Local;
             Run(0.5f);
-            me.GetComponent<NetworkCharacterController>().Teleport(new Vector3(30f, 0.1f, 30f));
+            Teleport(me, new Vector3(30f, 0.1f, 30f));
 
             me.Kill();
             Run(0.5f);

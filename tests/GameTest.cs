@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Reflection;
 using DradeNor.Networking;
+using Fusion;
+using UnityEngine.SceneManagement;
 using DradeNor.Example;
 using UnityEngine;
 using Xunit;
@@ -32,6 +34,22 @@ namespace DradeNor.Tests
         {
             Game.Boot(onSceneBuilt);
         }
+
+        /// <summary>Opens GameScene directly, as GameLauncher allows; <paramref name="configure"/> changes its objects before they wake.</summary>
+        protected static void OpenMatch(Action configure)
+        {
+            Boot(scene =>
+            {
+                if (scene == "GameScene")
+                {
+                    configure();
+                }
+            });
+            SceneManager.LoadScene("GameScene");
+        }
+
+        protected static void Teleport(Component body, Vector3 position) =>
+            body.GetComponent<NetworkCharacterController>().Teleport(position);
 
         protected static void Do(params string[] commands)
         {

@@ -16,19 +16,17 @@ namespace DradeNor.Tests
     /// <summary>GameScene started directly (its launcher opens the session): no drop, a short landing grace, no food (so bots cannot shoot).</summary>
     public abstract class MatchTest : GameTest
     {
-        protected static void StartMatch(int players, Action<string> configure = null)
+        protected static void StartMatch(int players, Action configure = null)
         {
-            Boot(scene =>
+            OpenMatch(() =>
             {
-                if (scene != "GameScene") return;
                 Game.Set(Find<GameLauncher>(), "dropHeight", 0f);
                 Game.Set(Find<MatchManager>(), "landingGrace", 0.1f);
                 Game.Set(Find<BotDirector>(), "fillToPlayers", players);
                 Game.Set(Find<BotDirector>(), "spawnDelay", 0.05f);
                 Game.Set(Find<FoodSpawner>(), "targetCount", 0);
-                configure?.Invoke(scene);
+                configure?.Invoke();
             });
-            SceneManager.LoadScene("GameScene");
             RunUntil(() => PlayerSize.Local != null && PlayerSize.All.Count == players && PlayerSize.CombatEnabled,
                 3f, players + " players ready to fight");
         }

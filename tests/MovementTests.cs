@@ -26,15 +26,13 @@ namespace DradeNor.Tests
         /// <summary>GameScene straight away: no drop, no landing grace, <paramref name="bots"/> bots.</summary>
         protected static PlayerSize EnterMatch(int bots = 0)
         {
-            Boot(scene =>
+            OpenMatch(() =>
             {
-                if (scene != "GameScene") return;
                 Game.Set(Find<GameLauncher>(), "dropHeight", 0f);
                 Game.Set(Find<MatchManager>(), "landingGrace", 0f);
                 Game.Set(Find<BotDirector>(), "fillToPlayers", 1 + bots);
                 Game.Set(Find<BotDirector>(), "spawnDelay", 0.05f);
             });
-            SceneManager.LoadScene("GameScene");
             RunUntil(() => PlayerSize.Local != null && PlayerSize.CombatEnabled && PlayerSize.All.Count == 1 + bots, 10f, "the match");
             Run(0.1f);
             return PlayerSize.Local;

@@ -124,8 +124,8 @@ namespace DradeNor.Tests
         {
             EnterMatch(bots: 2);
             var bots = PlayerSize.All.Where(p => p != PlayerSize.Local).ToArray();
-            bots[0].GetComponent<NetworkCharacterController>().Teleport(new Vector3(-40f, 0f, 0f));
-            bots[1].GetComponent<NetworkCharacterController>().Teleport(new Vector3(-40f, 0f, 6f));
+            Teleport(bots[0], new Vector3(-40f, 0f, 0f));
+            Teleport(bots[1], new Vector3(-40f, 0f, 6f));
             bots[0].Grow(0.5f);
             bots[1].Grow(0.5f);
 

@@ -13,7 +13,7 @@ namespace DradeNor.Tests
 {
     public class StormTests : MatchTest
     {
-        private static Action<string> Storm(float radius, params FireStorm.Stage[] stages) => scene =>
+        private static Action Storm(float radius, params FireStorm.Stage[] stages) => () =>
         {
             var storm = Find<FireStorm>();
             Game.Set(storm, "startRadius", radius);
@@ -60,9 +60,9 @@ namespace DradeNor.Tests
             FireStorm.StageChanged += onStage;
             try
             {
-                StartMatch(1, scene =>
+                StartMatch(1, () =>
                 {
-                    Storm(90f, Stage(0.7f), Stage(0.4f), Stage(0.1f))(scene);
+                    Storm(90f, Stage(0.7f), Stage(0.4f), Stage(0.1f))();
                     Game.Set(Find<FireStorm>(), "centreDrift", 1f);
                 });
                 RunUntil(() => stages.Count == 3, 4f, "three stages");
@@ -90,7 +90,7 @@ namespace DradeNor.Tests
         {
             StartMatch(1);
             var local = PlayerSize.Local;
-            local.GetComponent<NetworkCharacterController>().Teleport(new Vector3(150f, 0f, 0f));
+            Teleport(local, new Vector3(150f, 0f, 0f));
 
             RunUntil(() => local.IsEliminated, 2f, "drowning");
             Assert.True(local.transform.position.y < Find<WaterHazard>().SurfaceY);
@@ -105,9 +105,9 @@ namespace DradeNor.Tests
             Console.SetOut(log);
             try
             {
-                StartMatch(2, scene =>
+                StartMatch(2, () =>
                 {
-                    Storm(90f, Stage(0.8f))(scene);
+                    Storm(90f, Stage(0.8f))();
                     var food = Find<FoodSpawner>();
                     Game.Set(food, "targetCount", 1);
                     Game.Set(food, "spawnRadius", 1f);
@@ -120,7 +120,7 @@ namespace DradeNor.Tests
 
                 var camera = Find<ThirdPersonCamera>();
                 Vector3 ahead = Quaternion.Euler(0f, camera.Yaw, 0f) * Vector3.forward;
-                Bot(0).GetComponent<NetworkCharacterController>().Teleport(local.transform.position + ahead * 6f);
+                Teleport(Bot(0), local.transform.position + ahead * 6f);
                 Do("hold mouse0");
                 RunUntil(() => log.ToString().Contains("[audio] hit"), 1f, "the hit sound");
                 Do("release mouse0");
