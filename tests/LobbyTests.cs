@@ -25,6 +25,19 @@ namespace DradeNor.Tests
             Run(0.1f);
         }
 
+        /// <summary>The lobby, its director filling it to <paramref name="fillTo"/> with bots arriving <paramref name="gap"/> seconds apart.</summary>
+        private static void FillingLobby(int fillTo, Vector2 gap, int minPlayers)
+        {
+            EnterLobby(() =>
+            {
+                var director = Find<BotDirector>();
+                Game.Set(director, "fillToPlayers", fillTo);
+                Game.Set(director, "spawnDelay", 0.1f);
+                Game.Set(director, "arrivalGap", gap);
+                Game.Set(Find<LobbyController>(), "minPlayers", minPlayers);
+            });
+        }
+
         private static BotBrain[] Bots() => FindAll<BotBrain>().Where(b => b.IsBot && !b.GetComponent<PlayerSize>().IsEliminated).ToArray();
 
         [Fact]
@@ -74,14 +87,7 @@ namespace DradeNor.Tests
         [Fact]
         public void BotsFillTheRoomAndPlayThemselves()
         {
-            EnterLobby(() =>
-            {
-                var director = Find<BotDirector>();
-                Game.Set(director, "fillToPlayers", 4);
-                Game.Set(director, "spawnDelay", 0.1f);
-                Game.Set(director, "arrivalGap", new Vector2(0.1f, 0.2f));
-                Game.Set(Find<LobbyController>(), "minPlayers", 10);
-            });
+            FillingLobby(4, new Vector2(0.1f, 0.2f), 10);
 
             RunUntil(() => Screen().Contains("4 / 20"), 3f, "the room to fill");
             Run(1f);
@@ -101,14 +107,7 @@ namespace DradeNor.Tests
         [Fact]
         public void BotsMakeRoomWhenOthersArrive()
         {
-            EnterLobby(() =>
-            {
-                var director = Find<BotDirector>();
-                Game.Set(director, "fillToPlayers", 4);
-                Game.Set(director, "spawnDelay", 0.1f);
-                Game.Set(director, "arrivalGap", new Vector2(0.1f, 0.2f));
-                Game.Set(Find<LobbyController>(), "minPlayers", 10);
-            });
+            FillingLobby(4, new Vector2(0.1f, 0.2f), 10);
             RunUntil(() => Bots().Length == 3, 3f, "three bots");
 
             var launcher = Find<GameLauncher>();
@@ -144,14 +143,7 @@ namespace DradeNor.Tests
         [Fact]
         public void CountdownResetsWhenTheRoomDropsBelowMinimum()
         {
-            EnterLobby(() =>
-            {
-                var director = Find<BotDirector>();
-                Game.Set(director, "fillToPlayers", 2);
-                Game.Set(director, "spawnDelay", 0.1f);
-                Game.Set(director, "arrivalGap", new Vector2(100f, 100f));
-                Game.Set(Find<LobbyController>(), "minPlayers", 2);
-            });
+            FillingLobby(2, new Vector2(100f, 100f), 2);
             RunUntil(() => Screen().Contains("STARTING IN"), 2f, "the countdown");
 
             var bot = Bots()[0];
