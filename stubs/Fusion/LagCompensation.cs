@@ -18,7 +18,6 @@ namespace Fusion
         public float Distance;
         public GameObject GameObject;
         public Hitbox Hitbox;
-        public Collider Collider;
     }
 
     // A vertical-by-default capsule on its object: centre at Offset, half the total height CapsuleExtents.
@@ -80,7 +79,6 @@ namespace Fusion
                     Point = physicsHit.point,
                     Distance = physicsHit.distance,
                     GameObject = physicsHit.collider.gameObject,
-                    Collider = physicsHit.collider,
                 };
             }
 

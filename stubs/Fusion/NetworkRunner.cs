@@ -426,15 +426,6 @@ namespace Fusion
 
     public class SessionProperty
     {
-        private SessionProperty(object value)
-        {
-            Value = value;
-        }
-
-        internal object Value { get; }
-
-        public static implicit operator SessionProperty(string value) => new SessionProperty(value);
-        public static implicit operator SessionProperty(int value) => new SessionProperty(value);
-        public static implicit operator SessionProperty(bool value) => new SessionProperty(value);
+        public static implicit operator SessionProperty(string value) => new SessionProperty();
     }
 }

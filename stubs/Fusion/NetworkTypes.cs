@@ -36,16 +36,11 @@ namespace Fusion
         }
 
         public static SceneRef FromIndex(int index) => new SceneRef(index + 1);
-
-        public int AsIndex => value - 1;
-        public bool IsValid => value > 0;
     }
 
     public struct TickTimer
     {
         private int target;
-
-        public static TickTimer None => default;
 
         public bool IsRunning => target != 0;
 

@@ -7,13 +7,6 @@ using System.Text.Json;
 
 namespace UnityEngine.InputSystem
 {
-    public enum InputActionType
-    {
-        Value = 0,
-        Button = 1,
-        PassThrough = 2,
-    }
-
     public static class InputSystem
     {
         private const string ProjectActionsFile = "InputSystem_Actions.inputactions";
@@ -122,11 +115,6 @@ namespace UnityEngine.InputSystem
         {
             foreach (InputActionMap map in maps) map.Enable();
         }
-
-        public void Disable()
-        {
-            foreach (InputActionMap map in maps) map.Disable();
-        }
     }
 
     public sealed class InputActionMap
@@ -149,8 +137,7 @@ namespace UnityEngine.InputSystem
             {
                 foreach (JsonElement action in actions.EnumerateArray())
                 {
-                    Enum.TryParse(Text(action, "type"), true, out InputActionType type);
-                    map.actions.Add(new InputAction(Text(action, "name"), type, Text(action, "id"), map));
+                    map.actions.Add(new InputAction(Text(action, "name"), Text(action, "id"), map));
                 }
             }
 
@@ -201,11 +188,6 @@ namespace UnityEngine.InputSystem
             foreach (InputAction action in actions) action.Enable();
         }
 
-        public void Disable()
-        {
-            foreach (InputAction action in actions) action.Disable();
-        }
-
         private static string Text(JsonElement json, string property)
         {
             return json.TryGetProperty(property, out JsonElement value) && value.ValueKind == JsonValueKind.String
@@ -225,17 +207,14 @@ namespace UnityEngine.InputSystem
     {
         internal readonly List<Binding> bindings = new List<Binding>();
 
-        internal InputAction(string name, InputActionType type, string id, InputActionMap map)
+        internal InputAction(string name, string id, InputActionMap map)
         {
             this.name = name;
-            this.type = type;
             this.id = id;
             actionMap = map;
         }
 
         public string name { get; }
-
-        public InputActionType type { get; }
 
         public string id { get; }
 

@@ -49,19 +49,17 @@ namespace Unity.Services.Authentication
 
     public class PlayerInfo
     {
-        internal PlayerInfo(string id, string username)
+        internal PlayerInfo(string username)
         {
-            Id = id;
             Username = username;
         }
 
-        public string Id { get; }
         public string Username { get; }
     }
 
     public class AuthenticationException : RequestFailedException
     {
-        public AuthenticationException(int errorCode, string message) : base(errorCode, message)
+        public AuthenticationException(string message) : base(message)
         {
         }
     }
@@ -69,12 +67,6 @@ namespace Unity.Services.Authentication
     // The service's side: players, username accounts, and one remembered session per profile.
     internal sealed class LocalAuthentication : IAuthenticationService
     {
-        const int InvalidUserState = 10000;
-        const int NoActiveSession = 10001;
-        const int AccountAlreadyLinked = 10003;
-        const int UsernameTaken = 409;
-        const int WrongCredentials = 401;
-
         sealed class Player
         {
             public string Id;
@@ -96,12 +88,12 @@ namespace Unity.Services.Authentication
         public bool IsSignedIn => current != null;
         public string PlayerId => current?.Id;
         public string PlayerName => current != null ? cachedName : null;
-        public PlayerInfo PlayerInfo => current != null ? new PlayerInfo(current.Id, current.Username) : null;
+        public PlayerInfo PlayerInfo => current != null ? new PlayerInfo(current.Username) : null;
 
         public void SwitchProfile(string name)
         {
             if (current != null)
-                throw new AuthenticationException(InvalidUserState, "The profile can only be switched while signed out.");
+                throw new AuthenticationException("The profile can only be switched while signed out.");
             profile = name;
         }
 
@@ -121,7 +113,7 @@ namespace Unity.Services.Authentication
         {
             RequireSignedOut();
             if (username == null || !accounts.TryGetValue(username, out Player player) || player.Password != password)
-                throw new AuthenticationException(WrongCredentials, "Invalid username or password.");
+                throw new AuthenticationException("Invalid username or password.");
             Begin(player);
         }
 
@@ -129,9 +121,9 @@ namespace Unity.Services.Authentication
         {
             RequireSignedIn();
             if (current.Username != null)
-                throw new AuthenticationException(AccountAlreadyLinked, "This player already has a username and password.");
+                throw new AuthenticationException("This player already has a username and password.");
             if (accounts.ContainsKey(username))
-                throw new AuthenticationException(UsernameTaken, "A player with that username already exists.");
+                throw new AuthenticationException("A player with that username already exists.");
             current.Username = username;
             current.Password = password;
             accounts[username] = current;
@@ -171,13 +163,13 @@ namespace Unity.Services.Authentication
         void RequireSignedIn()
         {
             if (current == null)
-                throw new AuthenticationException(NoActiveSession, "No player is signed in.");
+                throw new AuthenticationException("No player is signed in.");
         }
 
         void RequireSignedOut()
         {
             if (current != null)
-                throw new AuthenticationException(InvalidUserState, "A player is already signed in.");
+                throw new AuthenticationException("A player is already signed in.");
         }
 
         string NewPlayerId()

@@ -32,13 +32,10 @@ namespace Unity.Services.Core
 
     public class RequestFailedException : Exception
     {
-        public RequestFailedException(int errorCode, string message, Exception innerException = null)
+        public RequestFailedException(string message, Exception innerException = null)
             : base(message, innerException)
         {
-            ErrorCode = errorCode;
         }
-
-        public int ErrorCode { get; }
     }
 
     public class ServicesInitializationException : Exception

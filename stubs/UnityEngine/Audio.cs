@@ -17,7 +17,6 @@ namespace UnityEngine
         }
 
         public int samples { get; private set; }
-        public int channels { get; private set; }
         public int frequency { get; private set; }
         public float length => frequency > 0 ? (float)samples / frequency : 0f;
 
@@ -28,7 +27,6 @@ namespace UnityEngine
             {
                 name = name,
                 samples = Math.Max(0, lengthSamples),
-                channels = Math.Max(1, channels),
                 frequency = Math.Max(1, frequency)
             };
         }

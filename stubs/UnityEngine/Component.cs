@@ -28,29 +28,17 @@ namespace UnityEngine
             }
         }
 
-        public string tag
-        {
-            get { return gameObjectRef.tag; }
-            set { gameObjectRef.tag = value; }
-        }
-
         public T GetComponent<T>() => gameObjectRef.GetComponent<T>();
-
-        public Component GetComponent(Type type) => gameObjectRef.GetComponent(type);
 
         public bool TryGetComponent<T>(out T component) => gameObjectRef.TryGetComponent(out component);
 
         public T GetComponentInChildren<T>() => gameObjectRef.GetComponentInChildren<T>(false);
-
-        public T GetComponentInChildren<T>(bool includeInactive) => gameObjectRef.GetComponentInChildren<T>(includeInactive);
 
         public T[] GetComponentsInChildren<T>() => gameObjectRef.GetComponentsInChildren<T>(false);
 
         public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObjectRef.GetComponentsInChildren<T>(includeInactive);
 
         public T GetComponentInParent<T>() => gameObjectRef.GetComponentInParent<T>(false);
-
-        public T GetComponentInParent<T>(bool includeInactive) => gameObjectRef.GetComponentInParent<T>(includeInactive);
 
         internal override void DestroyNow()
         {

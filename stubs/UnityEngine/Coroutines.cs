@@ -12,22 +12,10 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator routine;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waitingFor;
-        internal float resumeAt;
         internal int startedFrame;
         internal bool finished;
-    }
-
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float seconds;
-
-        public WaitForSeconds(float seconds)
-        {
-            this.seconds = seconds;
-        }
     }
 
     public abstract class CustomYieldInstruction : IEnumerator
@@ -74,7 +62,7 @@ namespace UnityEngine
 
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
-            var co = new Coroutine { owner = owner, routine = routine, startedFrame = Time.frameCount };
+            var co = new Coroutine { owner = owner, startedFrame = Time.frameCount };
             co.stack.Push(routine);
             running.Add(co);
             Advance(co);
@@ -112,8 +100,6 @@ namespace UnityEngine
             {
                 case null:
                     return false;
-                case WaitForSeconds _:
-                    return Time.time + 1e-5f < co.resumeAt;
                 case Coroutine other:
                     return !other.finished;
                 case AsyncOperation op:
@@ -159,10 +145,6 @@ namespace UnityEngine
                         }
                         co.stack.Push(nested);
                         continue;
-                    case WaitForSeconds wait:
-                        co.waitingFor = wait;
-                        co.resumeAt = Time.time + wait.seconds;
-                        return;
                     default:
                         co.waitingFor = yielded;
                         return;

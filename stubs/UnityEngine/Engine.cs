@@ -12,7 +12,6 @@ namespace UnityEngine
         public readonly int handle = nextHandle++;
         public string name;
         public int buildIndex;
-        public bool isLoaded = true;
     }
 
     internal static class Engine
@@ -121,14 +120,6 @@ namespace UnityEngine
                     if (!c.destroyed && type.IsInstanceOfType(c)) yield return c;
                 }
             }
-        }
-
-        // Every live component of a type, in creation order, on active objects (for other stand-ins).
-        internal static List<T> ActiveComponents<T>() where T : Component
-        {
-            var list = new List<T>();
-            foreach (Object o in FindAll(typeof(T), false)) list.Add((T)o);
-            return list;
         }
 
         // ---- messages ----
@@ -409,7 +400,6 @@ namespace UnityEngine
                 if (go.sceneData != null && go.sceneData == dontDestroyScene) continue;
                 DestroyGameObject(go);
             }
-            if (ActiveScene != null) ActiveScene.isLoaded = false;
         }
 
         internal static SceneData BuildScene(string name, int buildIndex, Action build)

@@ -14,10 +14,6 @@ namespace UnityEngine
         private int layerValue;
         private string tagValue = "Untagged";
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name) : this(name, Type.EmptyTypes)
         {
         }
@@ -35,8 +31,6 @@ namespace UnityEngine
         }
 
         public Transform transform => transformComponent;
-
-        public GameObject gameObject => this;
 
         public int layer
         {
@@ -91,13 +85,10 @@ namespace UnityEngine
             }
             foreach (object attr in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                var req = (RequireComponent)attr;
-                foreach (Type needed in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                Type needed = ((RequireComponent)attr).m_Type0;
+                if (needed != null && GetComponent(needed) == null && !needed.IsAbstract)
                 {
-                    if (needed != null && GetComponent(needed) == null && !needed.IsAbstract)
-                    {
-                        AddComponent(needed);
-                    }
+                    AddComponent(needed);
                 }
             }
             if (typeof(Transform).IsAssignableFrom(componentType))
@@ -170,16 +161,12 @@ namespace UnityEngine
             return component != null;
         }
 
-        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
-
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             var found = new List<T>();
             Collect(transformComponent, includeInactive, found, true);
             return found.Count > 0 ? found[0] : default;
         }
-
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {

@@ -14,8 +14,7 @@ namespace UnityEngine
 
         private static readonly Dictionary<Type, List<FieldInfo>> fieldCache = new Dictionary<Type, List<FieldInfo>>();
 
-        internal static Object Instantiate(Object original, Transform parent, bool worldPositionStays, Vector3? position,
-            Quaternion? rotation)
+        internal static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
         {
             if (Object.IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject source = original as GameObject ?? (original as Component)?.gameObjectRef;
@@ -35,24 +34,9 @@ namespace UnityEngine
                     if (pair.Key is Component from) CopyFields(from, (Component)pair.Value, map);
                 }
                 Transform t = clone.transform;
-                Transform s = source.transform;
-                if (parent != null)
-                {
-                    t.SetParent(parent, false);
-                    if (worldPositionStays && position == null)
-                    {
-                        t.position = s.position;
-                        t.rotation = s.rotation;
-                    }
-                }
-                else
-                {
-                    t.localPositionValue = s.position;
-                    t.localRotationValue = s.rotation;
-                    t.localScaleValue = s.lossyScale;
-                }
-                if (position.HasValue) t.position = position.Value;
-                if (rotation.HasValue) t.rotation = rotation.Value;
+                t.localScaleValue = source.transform.lossyScale;
+                t.position = position;
+                t.rotation = rotation;
             }
             finally
             {

@@ -49,8 +49,6 @@ namespace UnityEngine
 
         public static bool operator !=(Object a, Object b) => !(a == b);
 
-        public static implicit operator bool(Object o) => !IsNull(o);
-
         public override bool Equals(object other)
         {
             if (other is Object o) return this == o;
@@ -75,24 +73,8 @@ namespace UnityEngine
             return copy;
         }
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Instantiator.Instantiate(original, null, false, null, null);
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object =>
-            (T)Instantiator.Instantiate(original, parent, false, null, null);
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
-            (T)Instantiator.Instantiate(original, parent, worldPositionStays, null, null);
-
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            (T)Instantiator.Instantiate(original, null, true, position, rotation);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            (T)Instantiator.Instantiate(original, parent, true, position, rotation);
-
-        public static Object Instantiate(Object original) => Instantiator.Instantiate(original, null, false, null, null);
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) =>
-            Instantiator.Instantiate(original, null, true, position, rotation);
+            (T)Instantiator.Instantiate(original, position, rotation);
 
         public static void Destroy(Object obj) => Destroy(obj, 0f);
 
@@ -111,9 +93,6 @@ namespace UnityEngine
         }
 
         public static T FindAnyObjectByType<T>() where T : Object => FindFirstObjectByType<T>();
-
-        public static T FindAnyObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object =>
-            FindFirstObjectByType<T>(findObjectsInactive);
 
         public static T FindFirstObjectByType<T>() where T : Object => FindFirstObjectByType<T>(FindObjectsInactive.Exclude);
 

@@ -24,7 +24,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; internal set; }
         public Transform transform => collider != null ? collider.transform : null;
@@ -34,8 +33,6 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-
-        public abstract Bounds bounds { get; }
 
         internal bool Queryable => !destroyed && enabled && gameObject.activeInHierarchy && !gameObject.isAsset;
 
@@ -51,7 +48,7 @@ namespace UnityEngine
         public Vector3 size { get; set; } = Vector3.one;
 
         // Axis-aligned: centre and size scaled by the object's scale, rotation not applied.
-        public override Bounds bounds
+        public Bounds bounds
         {
             get
             {
@@ -113,15 +110,6 @@ namespace UnityEngine
         public float stepOffset { get; set; } = 0.3f;
         public bool isGrounded { get; private set; }
         public Vector3 velocity { get; private set; }
-
-        public override Bounds bounds
-        {
-            get
-            {
-                Shape(transform.position, out Vector3 c, out float r, out float h);
-                return new Bounds(c, new Vector3(r * 2f, h, r * 2f));
-            }
-        }
 
         // A vertical capsule: world centre, radius and full height.
         private void Shape(Vector3 position, out Vector3 worldCenter, out float r, out float h)
@@ -350,7 +338,6 @@ namespace UnityEngine
                 hits.Add(new RaycastHit
                 {
                     point = origin + dir * distance - normal * radius,
-                    normal = normal,
                     distance = distance,
                     collider = col
                 });

@@ -109,37 +109,13 @@ namespace UnityEngine
         private static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
         private static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
 
-        // The built-in shaders the game asks for, with the properties each declares.
+        // The built-in shaders the game asks for, with those of their properties that the game asks after.
         private static readonly Dictionary<string, string[]> table = new Dictionary<string, string[]>
         {
-            {
-                "Universal Render Pipeline/Lit", new[]
-                {
-                    "_BaseMap", "_BaseColor", "_Cutoff", "_Smoothness", "_Metallic", "_MetallicGlossMap",
-                    "_SpecColor", "_BumpScale", "_BumpMap", "_OcclusionStrength", "_OcclusionMap",
-                    "_EmissionColor", "_EmissionMap", "_Surface", "_Blend", "_AlphaClip", "_SrcBlend", "_DstBlend",
-                    "_ZWrite", "_Cull", "_ReceiveShadows", "_QueueOffset", "_MainTex", "_Color"
-                }
-            },
-            {
-                "Universal Render Pipeline/Unlit", new[]
-                {
-                    "_BaseMap", "_BaseColor", "_Cutoff", "_Surface", "_Blend", "_AlphaClip", "_SrcBlend", "_DstBlend",
-                    "_ZWrite", "_Cull", "_QueueOffset", "_MainTex", "_Color"
-                }
-            },
-            { "Sprites/Default", new[] { "_MainTex", "_Color", "_RendererColor", "_Flip", "PixelSnap" } },
-            {
-                "TextMeshPro/Distance Field", new[]
-                {
-                    "_FaceTex", "_FaceColor", "_FaceDilate", "_OutlineColor", "_OutlineTex", "_OutlineWidth",
-                    "_OutlineSoftness", "_UnderlayColor", "_UnderlayOffsetX", "_UnderlayOffsetY", "_UnderlayDilate",
-                    "_UnderlaySoftness", "_WeightNormal", "_WeightBold", "_ShaderFlags", "_ScaleRatioA", "_ScaleRatioB",
-                    "_ScaleRatioC", "_MainTex", "_TextureWidth", "_TextureHeight", "_GradientScale", "_ScaleX",
-                    "_ScaleY", "_PerspectiveFilter", "_Sharpness", "_VertexOffsetX", "_VertexOffsetY", "_ClipRect",
-                    "_MaskSoftnessX", "_MaskSoftnessY"
-                }
-            },
+            { "Universal Render Pipeline/Lit", new[] { "_BaseColor", "_EmissionColor", "_Surface", "_Color" } },
+            { "Universal Render Pipeline/Unlit", new[] { "_BaseColor", "_Surface", "_Color" } },
+            { "Sprites/Default", new[] { "_Color" } },
+            { "TextMeshPro/Distance Field", new string[0] },
         };
 
         internal readonly HashSet<int> properties = new HashSet<int>();
@@ -201,12 +177,6 @@ namespace UnityEngine
             set { queue = value; }
         }
 
-        public Color color
-        {
-            get { return GetColor(HasProperty("_BaseColor") ? "_BaseColor" : "_Color"); }
-            set { SetColor(HasProperty("_BaseColor") ? "_BaseColor" : "_Color", value); }
-        }
-
         public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
 
         public bool HasProperty(int nameID) => shader != null && shader.properties.Contains(nameID);
@@ -215,21 +185,9 @@ namespace UnityEngine
 
         public void SetFloat(int nameID, float value) => values[nameID] = value;
 
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-
-        public float GetFloat(int nameID) => values.TryGetValue(nameID, out object v) && v is float f ? f : 0f;
-
-        public void SetInt(string name, int value) => SetFloat(name, value);
-
-        public int GetInt(string name) => (int)GetFloat(name);
-
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
 
         public void SetColor(int nameID, Color value) => values[nameID] = value;
-
-        public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
-
-        public Color GetColor(int nameID) => values.TryGetValue(nameID, out object v) && v is Color c ? c : Color.white;
 
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
 
@@ -240,8 +198,6 @@ namespace UnityEngine
 
     public class Texture : Object
     {
-        public virtual int width { get; protected set; }
-        public virtual int height { get; protected set; }
         public TextureWrapMode wrapMode { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
     }
@@ -273,14 +229,8 @@ namespace UnityEngine
     {
         private Color32[] pixels;
 
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true)
-        {
-        }
-
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
-            this.width = width;
-            this.height = height;
             pixels = new Color32[width * height];
         }
 
@@ -308,11 +258,6 @@ namespace UnityEngine
         {
         }
 
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public Vector4 border { get; private set; }
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
@@ -321,23 +266,12 @@ namespace UnityEngine
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude,
             SpriteMeshType meshType, Vector4 border)
         {
-            return new Sprite
-            {
-                texture = texture,
-                rect = rect,
-                pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
-                border = border,
-                name = texture != null ? texture.name : "Sprite"
-            };
+            return new Sprite { name = texture != null ? texture.name : "Sprite" };
         }
     }
 
     public class Font : Object
     {
-        public Font()
-        {
-        }
-
         public Font(string name)
         {
             this.name = name;
@@ -375,47 +309,20 @@ namespace UnityEngine
     public sealed class Mesh : Object
     {
         private Vector3[] vertexArray = new Vector3[0];
-        private Vector2[] uvArray = new Vector2[0];
-        private int[] triangleArray = new int[0];
-        private Vector3[] normalArray = new Vector3[0];
-
         public Bounds bounds { get; set; }
-        public Vector3[] vertices
-        {
-            get { return (Vector3[])vertexArray.Clone(); }
-            set { vertexArray = (Vector3[])value.Clone(); }
-        }
-        public int[] triangles
-        {
-            get { return (int[])triangleArray.Clone(); }
-            set { triangleArray = (int[])value.Clone(); }
-        }
 
         public void SetVertices(Vector3[] inVertices) => vertexArray = (Vector3[])inVertices.Clone();
 
-        public void SetVertices(List<Vector3> inVertices) => vertexArray = inVertices.ToArray();
+        public void SetUVs(int channel, Vector2[] uvs)
+        {
+        }
 
-        public void SetUVs(int channel, Vector2[] uvs) => uvArray = (Vector2[])uvs.Clone();
-
-        public void SetUVs(int channel, List<Vector2> uvs) => uvArray = uvs.ToArray();
-
-        public void SetTriangles(int[] inTriangles, int submesh) => triangleArray = (int[])inTriangles.Clone();
-
-        public void SetTriangles(List<int> inTriangles, int submesh) => triangleArray = inTriangles.ToArray();
+        public void SetTriangles(int[] inTriangles, int submesh)
+        {
+        }
 
         public void RecalculateNormals()
         {
-            var normals = new Vector3[vertexArray.Length];
-            for (int i = 0; i + 2 < triangleArray.Length; i += 3)
-            {
-                int a = triangleArray[i], b = triangleArray[i + 1], c = triangleArray[i + 2];
-                Vector3 n = Vector3.Cross(vertexArray[b] - vertexArray[a], vertexArray[c] - vertexArray[a]);
-                normals[a] += n;
-                normals[b] += n;
-                normals[c] += n;
-            }
-            for (int i = 0; i < normals.Length; i++) normals[i] = normals[i].normalized;
-            normalArray = normals;
         }
 
         public void RecalculateBounds()
@@ -434,7 +341,6 @@ namespace UnityEngine
         {
             var copy = (Mesh)base.CloneAsset();
             copy.vertexArray = (Vector3[])vertexArray.Clone();
-            copy.triangleArray = (int[])triangleArray.Clone();
             return copy;
         }
     }
@@ -442,18 +348,11 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-
-        public Mesh mesh
-        {
-            get { return sharedMesh; }
-            set { sharedMesh = value; }
-        }
     }
 
     public class Renderer : Component
     {
         [SerializeField] private Material[] materials = new Material[0];
-        private bool materialsInstanced;
 
         public bool enabled { get; set; } = true;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
@@ -467,39 +366,13 @@ namespace UnityEngine
             {
                 if (materials.Length == 0) materials = new Material[1];
                 materials[0] = value;
-                materialsInstanced = false;
             }
         }
 
         public Material[] sharedMaterials
         {
             get { return (Material[])materials.Clone(); }
-            set
-            {
-                materials = value != null ? (Material[])value.Clone() : new Material[0];
-                materialsInstanced = false;
-            }
-        }
-
-        // Like the engine: reading .material gives this renderer its own copy.
-        public Material material
-        {
-            get
-            {
-                InstanceMaterials();
-                return sharedMaterial;
-            }
-            set { sharedMaterial = value; }
-        }
-
-        private void InstanceMaterials()
-        {
-            if (materialsInstanced) return;
-            for (int i = 0; i < materials.Length; i++)
-            {
-                if (materials[i] != null) materials[i] = new Material(materials[i]) { name = materials[i].name + " (Instance)" };
-            }
-            materialsInstanced = true;
+            set { materials = value != null ? (Material[])value.Clone() : new Material[0]; }
         }
 
         // World bounds of the mesh (or of the renderer's own extent for lines and sprites).
@@ -540,42 +413,24 @@ namespace UnityEngine
 
     public struct GradientColorKey
     {
-        public Color color;
-        public float time;
-
         public GradientColorKey(Color col, float time)
         {
-            color = col;
-            this.time = time;
         }
     }
 
     public struct GradientAlphaKey
     {
-        public float alpha;
-        public float time;
-
         public GradientAlphaKey(float alpha, float time)
         {
-            this.alpha = alpha;
-            this.time = time;
         }
     }
 
     [Serializable]
     public class Gradient
     {
-        public GradientColorKey[] colorKeys { get; set; } =
-            { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
-
-        public GradientAlphaKey[] alphaKeys { get; set; } = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
-
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
         {
-            this.colorKeys = (GradientColorKey[])colorKeys.Clone();
-            this.alphaKeys = (GradientAlphaKey[])alphaKeys.Clone();
         }
-
     }
 
     public sealed class LineRenderer : Renderer
@@ -588,7 +443,6 @@ namespace UnityEngine
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
         public int numCapVertices { get; set; }
-        public Gradient colorGradient { get; set; } = new Gradient();
 
         public int positionCount
         {
@@ -611,19 +465,12 @@ namespace UnityEngine
     public sealed class TrailRenderer : Renderer
     {
         public float time { get; set; } = 5f;
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
         public Gradient colorGradient { get; set; } = new Gradient();
-
-        public void Clear()
-        {
-        }
     }
 
     public sealed class TextMesh : Component
     {
         public string text { get; set; } = "Hello World";
-        public Font font { get; set; }
         public int fontSize { get; set; }
         public float characterSize { get; set; } = 1f;
         public TextAnchor anchor { get; set; } = TextAnchor.UpperLeft;

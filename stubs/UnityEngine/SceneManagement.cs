@@ -25,9 +25,6 @@ namespace UnityEngine.SceneManagement
 
         public bool IsValid() => data != null;
 
-
-        public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
-        public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
         public bool Equals(Scene other) => handle == other.handle;
         public override bool Equals(object obj) => obj is Scene s && Equals(s);
         public override int GetHashCode() => handle;
@@ -46,19 +43,10 @@ namespace UnityEngine.SceneManagement
             Scenes.Queue(Scenes.Lookup(sceneName), true);
         }
 
-        public static void LoadScene(int sceneBuildIndex)
-        {
-            Scenes.Queue(Scenes.Lookup(sceneBuildIndex), true);
-        }
-
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) =>
             Scenes.Queue(Scenes.Lookup(sceneName), false);
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) =>
-            Scenes.Queue(Scenes.Lookup(sceneBuildIndex), false);
-
         internal static void Clear()
         {
             sceneLoaded = null;
@@ -118,16 +106,6 @@ namespace UnityEngine
                 Debug.LogError($"Scene '{name}' couldn't be loaded because it has not been added to the build settings.");
             }
             return e;
-        }
-
-        internal static Entry Lookup(int buildIndex)
-        {
-            foreach (Entry e in byName.Values)
-            {
-                if (e.buildIndex == buildIndex) return e;
-            }
-            Debug.LogError($"Scene with build index {buildIndex} couldn't be loaded because it is not in the build settings.");
-            return null;
         }
 
         internal static AsyncOperation Queue(Entry entry, bool immediate)

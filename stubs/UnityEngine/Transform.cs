@@ -85,8 +85,6 @@ namespace UnityEngine
 
         public Vector3 right => rotation * Vector3.right;
 
-        public Vector3 up => rotation * Vector3.up;
-
         public void SetPositionAndRotation(Vector3 newPosition, Quaternion newRotation)
         {
             position = newPosition;
@@ -116,8 +114,6 @@ namespace UnityEngine
             if (relativeTo == Space.Self) localRotation = localRotationValue * q;
             else rotation = q * rotation;
         }
-
-        public void SetParent(Transform p) => SetParent(p, true);
 
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
@@ -164,26 +160,6 @@ namespace UnityEngine
                 if (ReferenceEquals(t, p)) return true;
             }
             return false;
-        }
-
-        public Transform Find(string n)
-        {
-            Transform current = this;
-            foreach (string part in n.Split('/'))
-            {
-                Transform next = null;
-                foreach (Transform child in current.children)
-                {
-                    if (child.gameObject.name == part)
-                    {
-                        next = child;
-                        break;
-                    }
-                }
-                if (next == null) return null;
-                current = next;
-            }
-            return current;
         }
 
         public int GetSiblingIndex() => parentTransform is not null ? parentTransform.children.IndexOf(this) : Engine.RootIndex(this);

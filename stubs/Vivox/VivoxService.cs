@@ -90,16 +90,14 @@ namespace Unity.Services.Vivox
         readonly LocalVivox service;
         readonly bool hearsAudio;
 
-        internal VivoxParticipant(LocalVivox service, string playerId, string displayName, bool hearsAudio)
+        internal VivoxParticipant(LocalVivox service, string playerId, bool hearsAudio)
         {
             this.service = service;
             this.hearsAudio = hearsAudio;
             PlayerId = playerId;
-            DisplayName = displayName;
         }
 
         public string PlayerId { get; }
-        public string DisplayName { get; }
         public bool SpeechDetected => hearsAudio && !service.IsInputDeviceMuted && StandInMicrophone.Level > 0f;
     }
 
@@ -108,7 +106,6 @@ namespace Unity.Services.Vivox
         readonly Dictionary<string, ReadOnlyCollection<VivoxParticipant>> channels =
             new Dictionary<string, ReadOnlyCollection<VivoxParticipant>>();
         bool initialized;
-        string displayName;
 
         public bool IsLoggedIn => SignedInPlayerId != null;
         public string SignedInPlayerId { get; private set; }
@@ -134,14 +131,12 @@ namespace Unity.Services.Vivox
             if (!AuthenticationService.Instance.IsSignedIn)
                 throw new InvalidOperationException("Vivox login needs a signed-in Authentication player.");
             SignedInPlayerId = AuthenticationService.Instance.PlayerId;
-            displayName = options?.DisplayName;
         }
 
         public async Task LogoutAsync()
         {
             channels.Clear();
             SignedInPlayerId = null;
-            displayName = null;
         }
 
         public async Task JoinPositionalChannelAsync(string channelName, ChatCapability chatCapability,
@@ -158,7 +153,7 @@ namespace Unity.Services.Vivox
             if (channels.ContainsKey(channelName))
                 throw new InvalidOperationException($"Already in channel '{channelName}'.");
 
-            var self = new VivoxParticipant(this, SignedInPlayerId, displayName, chatCapability != ChatCapability.TextOnly);
+            var self = new VivoxParticipant(this, SignedInPlayerId, chatCapability != ChatCapability.TextOnly);
             channels[channelName] = new ReadOnlyCollection<VivoxParticipant>(new List<VivoxParticipant> { self });
         }
 

@@ -39,12 +39,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public bool interactable
-        {
-            get => m_Interactable;
-            set => m_Interactable = value;
-        }
-
         public Graphic targetGraphic
         {
             get => m_TargetGraphic;
