@@ -25,7 +25,12 @@ namespace DradeNor.Tests
             Directory.CreateDirectory(prefsDir);
             Environment.SetEnvironmentVariable("DRADENOR_PREFS", Path.Combine(prefsDir, "prefs.json"));
             UnityEngine.Random.InitState(1234);
-            // A fresh process would start with no sign-in task cached.
+            ForgetSignIn();
+        }
+
+        /// <summary>Drops PlayerProfile's cached sign-in task: a fresh process would start with none.</summary>
+        protected static void ForgetSignIn()
+        {
             typeof(PlayerProfile).GetField("signIn", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using DradeNor.Gameplay;
 using DradeNor.Networking;
@@ -33,7 +32,7 @@ namespace DradeNor.Tests
         /// <summary>A new start of the game on the same prefs file, as a fresh process would make it.</summary>
         private static void Restart()
         {
-            typeof(PlayerProfile).GetField("signIn", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            ForgetSignIn();
             MenuTests.Menu();
         }
 
