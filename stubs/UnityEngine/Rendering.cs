@@ -150,8 +150,6 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        private Dictionary<int, object> values = new Dictionary<int, object>();
-        private HashSet<string> keywords = new HashSet<string>();
         private int queue = -1;
 
         public Material(Shader shader)
@@ -164,8 +162,6 @@ namespace UnityEngine
         {
             shader = source.shader;
             name = source.name;
-            values = new Dictionary<int, object>(source.values);
-            keywords = new HashSet<string>(source.keywords);
             queue = source.queue;
         }
 
@@ -181,17 +177,29 @@ namespace UnityEngine
 
         public bool HasProperty(int nameID) => shader != null && shader.properties.Contains(nameID);
 
-        public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
+        public void SetFloat(string name, float value)
+        {
+        }
 
-        public void SetFloat(int nameID, float value) => values[nameID] = value;
+        public void SetFloat(int nameID, float value)
+        {
+        }
 
-        public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
+        public void SetColor(string name, Color value)
+        {
+        }
 
-        public void SetColor(int nameID, Color value) => values[nameID] = value;
+        public void SetColor(int nameID, Color value)
+        {
+        }
 
-        public void EnableKeyword(string keyword) => keywords.Add(keyword);
+        public void EnableKeyword(string keyword)
+        {
+        }
 
-        public void DisableKeyword(string keyword) => keywords.Remove(keyword);
+        public void DisableKeyword(string keyword)
+        {
+        }
 
         internal override Object CloneAsset() => new Material(this);
     }
