@@ -141,6 +141,17 @@ namespace DradeNor.Tests
         }
 
         [Fact]
+        public void MatchSpawnsAPlayerWhoArrivesWithoutACharacter()
+        {
+            EnterLobby();
+            var runner = Find<NetworkRunner>();
+            runner.Despawn(PlayerSize.Local.Object);
+            runner.LoadScene("GameScene");
+            RunUntil(() => PlayerSize.Local != null, 7f, "a character in the match");
+            Assert.Equal("GameScene", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
         public void CountdownResetsWhenTheRoomDropsBelowMinimum()
         {
             FillingLobby(2, new Vector2(100f, 100f), 2);

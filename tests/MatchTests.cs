@@ -84,9 +84,11 @@ namespace DradeNor.Tests
             Assert.Contains("YOU ARE HOSTING", Screen());
             Assert.Equal("GameScene", SceneManager.GetActiveScene().name);
 
+            var session = Find<NetworkRunner>();
             Do("click FIND NEW MATCH");
             RunUntil(() => SceneManager.GetActiveScene().name != "GameScene", 5f, "leaving the match");
-            Assert.Null(Find<NetworkRunner>());
+            Assert.Equal("Lobby", SceneManager.GetActiveScene().name);
+            Assert.True(session == null, "the match's session is left");
         }
 
         [Fact]

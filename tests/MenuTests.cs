@@ -80,6 +80,17 @@ namespace DradeNor.Tests
         }
 
         [Fact]
+        public void HidingTheOverlayMidLoadStillActivatesTheScene()
+        {
+            Menu();
+            SceneLoader.ShowOverlay("ENTERING LOBBY");
+            SceneLoader.Load("Lobby", "FINDING A MATCH");
+            Run(0.5f);
+            SceneLoader.HideOverlay();
+            RunUntil(() => SceneManager.GetActiveScene().name == "Lobby", 3f, "the Lobby");
+        }
+
+        [Fact]
         public void QuitEndsTheLoop()
         {
             Menu();

@@ -163,6 +163,13 @@ namespace DradeNor.Tests
             Assert.True(go.transform.position.y > ground + 0.4f, "jumped to " + go.transform.position.y);
             Run(1f);
             Assert.True(hero.IsGrounded);
+
+            Do("hold w");
+            Run(0.3f);
+            hero.SpeedMultiplier = 0f;
+            Run(0.5f);
+            Do("release w");
+            Assert.Equal(0f, new Vector2(hero.Velocity.x, hero.Velocity.z).magnitude, 3);
         }
     }
 }

@@ -1,8 +1,10 @@
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using DradeNor.Networking;
 using TMPro;
+using Unity.Services.Authentication;
 using UnityEngine;
 using Xunit;
 
@@ -37,6 +39,7 @@ namespace DradeNor.Tests
             MenuTests.Menu();
             Do("click PROFILE");
             Assert.Matches(new Regex(@"^Playing as [A-Z][a-z]+\d\d \(guest\)$"), Status);
+            string profile = AuthenticationService.Instance.Profile;
 
             Do("type Name Sprout");
             ClickAndSettle("SAVE NAME");
@@ -53,6 +56,9 @@ namespace DradeNor.Tests
             Assert.Equal("Signed out. You are a guest again.", Message);
             Assert.Matches(new Regex(@"^Playing as [A-Z][a-z]+\d\d \(guest\)$"), Status);
             Assert.DoesNotContain("SIGN OUT", Screen());
+            Assert.Equal(profile, AuthenticationService.Instance.Profile);
+            int slot = profile == "default" ? 0 : int.Parse(profile.Substring("instance".Length)) - 1;
+            Assert.False(Mutex.TryOpenExisting("DradeNor.Instance." + (slot + 1), out _), "this copy claimed a second slot");
 
             Do("type Username sprout", "type Password " + Password);
             ClickAndSettle("SIGN IN");

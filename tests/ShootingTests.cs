@@ -66,6 +66,11 @@ namespace DradeNor.Tests
                 Do("press mouse0");
                 Assert.Equal(shots, FindAll<Projectile>().Count(p => !before.Contains(p)));
                 Assert.Equal(size - cost, me.Size, 4);
+                if (power is PowerType.Cannon or PowerType.DoubleCannon)
+                {
+                    Assert.All(FindAll<Projectile>().Where(p => !before.Contains(p)), p => Assert.Equal(Powers.ColorOf(power),
+                        p.GetComponentInChildren<TrailRenderer>().colorGradient.colorKeys[0].color));
+                }
             }
         }
 

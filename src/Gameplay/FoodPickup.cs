@@ -167,7 +167,7 @@ namespace DradeNor.Gameplay
             // Find the renderer on the visual itself, not GetComponentInChildren
             // on this object — that could grab a second, unrelated renderer and
             // leave the colour applied to the wrong one.
-            var r = visual.GetComponent<Renderer>() ?? visual.GetComponentInChildren<Renderer>();
+            var r = visual.TryGetComponent(out Renderer own) ? own : visual.GetComponentInChildren<Renderer>();
             if (r == null)
             {
                 Debug.LogWarning("FoodPickup: no Renderer found, so food can't be tinted.", this);
@@ -185,7 +185,7 @@ namespace DradeNor.Gameplay
         /// transparent. The result is cached per tier, so every pickup of a
         /// tier shares one material.
         /// </summary>
-        private static Material TierMaterial(Material source, TierSettings tier)
+        private Material TierMaterial(Material source, TierSettings tier)
         {
             if (tierMaterials.TryGetValue(tier.name, out var cached) && cached != null)
             {
@@ -197,7 +197,7 @@ namespace DradeNor.Gameplay
             // Low alpha on purpose: a well-lit opaque sphere reads as a plain
             // grey ball, which is why the colour didn't show.
             var tint = tier.glowColor;
-            tint.a = 0.6f;
+            tint.a = opacity;
 
             if (material.HasProperty("_BaseColor"))
             {
@@ -211,7 +211,7 @@ namespace DradeNor.Gameplay
             if (material.HasProperty("_EmissionColor"))
             {
                 material.EnableKeyword("_EMISSION");
-                material.SetColor("_EmissionColor", tier.glowColor * 2.5f);
+                material.SetColor("_EmissionColor", tier.glowColor * glowIntensity);
             }
 
             MakeTransparent(material);

@@ -88,7 +88,8 @@ namespace DradeNor.Gameplay
 
         public override void FixedUpdateNetwork()
         {
-            if (!HasStateAuthority || foodPrefab == null)
+            // The timer only runs once Spawned has found a usable prefab.
+            if (!HasStateAuthority || !respawnTimer.IsRunning)
             {
                 return;
             }

@@ -230,6 +230,7 @@ namespace DradeNor.Gameplay
             if (next < startSize - 0.0001f)
             {
                 Damaged?.Invoke(this, Size - startSize);
+                RpcHurt(Size - startSize);
                 Size = startSize;
                 CreditKill(attacker);
                 Eliminate();

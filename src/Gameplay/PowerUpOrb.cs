@@ -99,7 +99,7 @@ namespace DradeNor.Gameplay
         {
             var color = Powers.ColorOf(Power);
 
-            Renderer rend = visual.GetComponent<Renderer>() ?? visual.GetComponentInChildren<Renderer>();
+            Renderer rend = visual.TryGetComponent(out Renderer own) ? own : visual.GetComponentInChildren<Renderer>();
             if (rend != null)
             {
                 rend.sharedMaterial = ShellMaterial(rend.sharedMaterial, color);

@@ -73,7 +73,8 @@ namespace DradeNor.Gameplay
 
         public override void FixedUpdateNetwork()
         {
-            if (!HasStateAuthority || orbPrefab == null) return;
+            // The timer only runs once Spawned has found a usable prefab.
+            if (!HasStateAuthority || !spawnTimer.IsRunning) return;
 
             // Forget orbs that were collected so the count tracks what's actually on the lake.
             spawned.RemoveAll(orb => orb == null || !orb.IsValid);

@@ -145,8 +145,8 @@ namespace DradeNor.Gameplay
 
             if (overrideTrailLook)
             {
-                ApplyCoreLook();
                 ApplyTrailLook();
+                ApplyCoreLook();
             }
 
             if (ScaleMultiplier > 0f && !Mathf.Approximately(ScaleMultiplier, 1f))

@@ -102,13 +102,16 @@ namespace DradeNor.Networking
 
         /// <summary>
         /// Waits up to five seconds for every active player to have a character, then places
-        /// them all for this scene and hides the loading cover. Clients only hide the cover.
+        /// them all for this scene, spawning any still without one, and hides the loading cover.
+        /// Clients only hide the cover.
         /// </summary>
         private System.Collections.IEnumerator PlacePlayersWhenReady()
         {
             float started = Time.unscaledTime;
-            while (Time.unscaledTime - started < 5f)
+            bool waited = false;
+            while (!waited)
             {
+                waited = Time.unscaledTime - started >= 5f;
                 if (runner == null || !runner.IsRunning)
                 {
                     yield return null;
@@ -129,7 +132,7 @@ namespace DradeNor.Networking
                     }
                 }
 
-                if (complete)
+                if (complete || waited)
                 {
                     foreach (var player in runner.ActivePlayers)
                     {

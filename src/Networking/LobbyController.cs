@@ -61,6 +61,12 @@ namespace DradeNor.Networking
             DradeNor.UI.SceneLoader.ShowOverlay("ENTERING LOBBY");
         }
 
+        // The runner outlives the lobby scene; a destroyed lobby hears none of its callbacks.
+        private void OnDestroy()
+        {
+            if (runner != null) runner.RemoveCallbacks(this);
+        }
+
         private bool TryAttach()
         {
             if (runner != null)

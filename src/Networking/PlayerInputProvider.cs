@@ -82,6 +82,7 @@ namespace DradeNor.Networking
                     Yaw = playerCamera != null ? playerCamera.Yaw : transform.eulerAngles.y,
                     Pitch = playerCamera != null ? playerCamera.Pitch : 0f,
                 });
+                jumpQueued = false;
                 return;
             }
 

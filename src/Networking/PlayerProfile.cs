@@ -21,6 +21,7 @@ namespace DradeNor.Networking
         // Held for the life of the process. A second copy trying the
         // same number fails to claim it and takes the next one.
         static Mutex instanceClaim;
+        static string instanceProfile;
 
         public static event Action Changed;
 
@@ -88,9 +89,11 @@ namespace DradeNor.Networking
         /// <summary>The first caller does the work and everyone after awaits the same task.</summary>
         public static Task EnsureSignedIn()
         {
-            // A failed sign-in is logged rather than thrown, so this cached task still completes
-            // and later calls do not retry until SignIn or SignOut clears it.
-            return signIn ?? (signIn = SignInOnce());
+            // A failed sign-in is logged rather than thrown, so a cached task that completed with
+            // nobody signed in is tried again.
+            if (signIn == null || signIn.IsCompleted && !IsSignedIn)
+                signIn = SignInOnce();
+            return signIn;
         }
 
         static async Task SignInOnce()
@@ -152,7 +155,11 @@ namespace DradeNor.Networking
                 return asked;
 
             // Copies opened by hand have no profile on them. Each running one
-            // takes the first free number, and that number names its profile.
+            // takes the first free number, and that number names its profile
+            // for as long as it runs.
+            if (instanceClaim != null)
+                return instanceProfile;
+
             for (int i = 0; i < 8; i++)
             {
                 // The first copy to create a named mutex owns it. A copy that finds the name
@@ -167,7 +174,7 @@ namespace DradeNor.Networking
                 instanceClaim = claim;
                 // Slot 0 keeps the "default" profile and later slots are numbered from 2, so the
                 // second copy running gets "instance2" and the third gets "instance3".
-                return i == 0 ? "default" : $"instance{i + 1}";
+                return instanceProfile = i == 0 ? "default" : $"instance{i + 1}";
             }
 
             // This is reached when all eight slots are held, so that copy shares "default" with

@@ -123,6 +123,7 @@ namespace DradeNor.Player
             {
                 if (controller.velocity.sqrMagnitude > 0f)
                 {
+                    lastPosition = transform.position;
                     return controller.velocity;
                 }
             }

@@ -140,8 +140,10 @@ namespace DradeNor.Player
             // Use a snappier curve when reversing or stopping so controls feel responsive.
             float rate = (target.sqrMagnitude > horizontalVelocity.sqrMagnitude) ? acceleration : deceleration;
             // The step scales with targetSpeed, which is the walk or sprint speed even with no
-            // input. At walk speed 5, stopping is 80 units/s² and starting is 60 units/s².
-            horizontalVelocity = Vector3.MoveTowards(horizontalVelocity, target, rate * targetSpeed * dt);
+            // input, and with the walk speed when a zero multiplier leaves nothing to scale by.
+            // At walk speed 5, stopping is 80 units/s² and starting is 60 units/s².
+            horizontalVelocity = Vector3.MoveTowards(horizontalVelocity, target,
+                rate * (targetSpeed > 0f ? targetSpeed : walkSpeed) * dt);
         }
 
         private void UpdateVertical()

@@ -52,7 +52,10 @@ namespace DradeNor.UI
                 leftAt = age;
             }
 
-            group.alpha = leaving ? 1f - Mathf.Clamp01((age - leftAt) / FadeOut) : Mathf.Clamp01(age / FadeIn);
+            // Fading out starts from however far the fade-in had got.
+            group.alpha = leaving
+                ? Mathf.Clamp01(leftAt / FadeIn) * (1f - Mathf.Clamp01((age - leftAt) / FadeOut))
+                : Mathf.Clamp01(age / FadeIn);
 
             float settle = Ease(Mathf.Clamp01(age / 0.8f));
             titleRect.localScale = Vector3.one * Mathf.Lerp(1.05f, 1f, settle);

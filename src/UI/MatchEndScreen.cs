@@ -45,7 +45,7 @@ namespace DradeNor.UI
         /// <summary>True once the end screen is up.</summary>
         public static bool IsOpen { get; private set; }
 
-        private void WarnBeforeLeaving()
+        private void WarnBeforeLeaving(string scene, string label)
         {
             if (warnedAboutLeaving)
             {
@@ -53,7 +53,7 @@ namespace DradeNor.UI
                 OnMatchDecided();
                 RestoreTime();
                 LeaveSession();
-                SceneLoader.Load(mainMenuScene, "LEAVING MATCH");
+                SceneLoader.Load(scene, label);
                 return;
             }
 
@@ -253,7 +253,7 @@ namespace DradeNor.UI
             if (HostingLiveMatch())
             {
                 // Leaving as host ends the match for everyone; ask once more first.
-                WarnBeforeLeaving();
+                WarnBeforeLeaving(lobbyScene, "FINDING A MATCH");
                 return;
             }
 
@@ -268,7 +268,7 @@ namespace DradeNor.UI
         {
             if (HostingLiveMatch())
             {
-                WarnBeforeLeaving();
+                WarnBeforeLeaving(mainMenuScene, "LEAVING MATCH");
                 return;
             }
 

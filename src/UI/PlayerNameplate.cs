@@ -47,12 +47,19 @@ namespace DradeNor.UI
         private float nextSpeakingCheck;
         private SpriteRenderer speakerIcon;
         private static Sprite speakerSprite;
+        private Material plateMaterial;
 
         private void Awake()
         {
             size = GetComponent<PlayerSize>();
             TryGetComponent(out identity);
             Build();
+        }
+
+        // The outline material is this nameplate's own, so it goes with it.
+        private void OnDestroy()
+        {
+            if (plateMaterial != null) Destroy(plateMaterial);
         }
 
         private void Build()
@@ -78,7 +85,7 @@ namespace DradeNor.UI
 
             // TMP's own outline keyword. Applying it to the shared font material would
             // make every other text in the scene an outlined one as well.
-            label.fontMaterial = new Material(label.fontMaterial);
+            label.fontMaterial = plateMaterial = new Material(label.fontMaterial);
             label.fontMaterial.EnableKeyword(ShaderUtilities.Keyword_Outline);
             label.fontMaterial.SetFloat(ShaderUtilities.ID_OutlineWidth, 0.2f);
             label.fontMaterial.SetColor(ShaderUtilities.ID_OutlineColor, new Color(0f, 0f, 0f, 1f));
@@ -175,6 +182,7 @@ namespace DradeNor.UI
             if (size.Object == null || !size.Object.IsValid || size.IsEliminated)
             {
                 label.enabled = false;
+                if (speakerIcon != null) speakerIcon.enabled = false;
                 return;
             }
 
@@ -183,6 +191,7 @@ namespace DradeNor.UI
             if (camera == null || (isLocal && !showForSelf))
             {
                 label.enabled = false;
+                if (speakerIcon != null) speakerIcon.enabled = false;
                 return;
             }
 
@@ -190,6 +199,7 @@ namespace DradeNor.UI
             if (distance > visibleDistance)
             {
                 label.enabled = false;
+                if (speakerIcon != null) speakerIcon.enabled = false;
                 return;
             }
             label.enabled = true;

@@ -28,6 +28,7 @@ namespace DradeNor.UI
         private HudLabel status;
         private HudLabel hint;
         private bool holding;
+        private bool loading;
 
         /// <summary>
         /// Throws up the loading screen and keeps it there until HideOverlay is called,
@@ -52,6 +53,11 @@ namespace DradeNor.UI
                 return;
             }
             instance.holding = false;
+            // A load under way tears the loader down itself once its scene is up.
+            if (instance.loading)
+            {
+                return;
+            }
             Destroy(instance.gameObject);
             instance = null;
         }
@@ -101,6 +107,7 @@ namespace DradeNor.UI
             status.Text = label;
             hint.Text = Hints[Random.Range(0, Hints.Length)];
             float started = Time.unscaledTime;
+            loading = true;
 
             AsyncOperation operation = SceneManager.LoadSceneAsync(sceneName);
             operation.allowSceneActivation = false;
@@ -126,6 +133,7 @@ namespace DradeNor.UI
 
             // Once the destination scene is up, tear this loader down — unless something
             // kept the overlay up through the change, in which case it carries on.
+            loading = false;
             if (holding)
             {
                 yield break;

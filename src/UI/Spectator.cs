@@ -57,10 +57,11 @@ namespace DradeNor.UI
         {
             if (!IsWatching) return;
 
-            // Whoever we were following is gone or eliminated — move to the next player.
+            // Whoever we were following is gone or eliminated. The rebuilt list closes up over
+            // them, so the next player now stands at the same index.
             if (watching == null || watching.IsEliminated)
             {
-                Next(1);
+                Next(0);
                 return;
             }
 

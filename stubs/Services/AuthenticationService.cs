@@ -38,6 +38,7 @@ namespace Unity.Services.Authentication
         string PlayerId { get; }
         string PlayerName { get; }
         PlayerInfo PlayerInfo { get; }
+        string Profile { get; }
         void SwitchProfile(string profile);
         Task SignInAnonymouslyAsync();
         Task SignInWithUsernamePasswordAsync(string username, string password);
@@ -89,6 +90,7 @@ namespace Unity.Services.Authentication
         public string PlayerId => current?.Id;
         public string PlayerName => current != null ? cachedName : null;
         public PlayerInfo PlayerInfo => current != null ? new PlayerInfo(current.Username) : null;
+        public string Profile => profile;
 
         public void SwitchProfile(string name)
         {

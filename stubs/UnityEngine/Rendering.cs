@@ -421,8 +421,11 @@ namespace UnityEngine
 
     public struct GradientColorKey
     {
+        public Color color;
+
         public GradientColorKey(Color col, float time)
         {
+            color = col;
         }
     }
 
@@ -436,8 +439,11 @@ namespace UnityEngine
     [Serializable]
     public class Gradient
     {
+        public GradientColorKey[] colorKeys { get; private set; } = new GradientColorKey[0];
+
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
         {
+            this.colorKeys = colorKeys;
         }
     }
 
