@@ -97,8 +97,8 @@ namespace DradeNor.Gameplay
 
         private void Add()
         {
-            GameLauncher who = ActiveLauncher();
-            if (who == null)
+            GameLauncher launcher = ActiveLauncher();
+            if (launcher == null)
             {
                 if (!warned)
                 {
@@ -109,7 +109,7 @@ namespace DradeNor.Gameplay
                 return;
             }
 
-            NetworkObject bot = who.SpawnBot(Population + 1);
+            NetworkObject bot = launcher.SpawnBot(Population + 1);
             if (bot == null) return;
 
             Dress(bot);
@@ -170,10 +170,10 @@ namespace DradeNor.Gameplay
                 brain.SetSkill(RollSkill());
             }
 
-            if (bot.TryGetComponent(out PlayerVoiceIdentity who) && names != null && names.Length > 0)
+            if (bot.TryGetComponent(out PlayerVoiceIdentity identity) && names != null && names.Length > 0)
             {
                 string picked = names[Random.Range(0, names.Length)];
-                who.DisplayName = $"{picked}{Random.Range(10, 100)}";
+                identity.DisplayName = $"{picked}{Random.Range(10, 100)}";
             }
         }
     }

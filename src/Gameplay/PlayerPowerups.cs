@@ -151,7 +151,7 @@ namespace DradeNor.Gameplay
             if (UtilitySlot != 0 && UtilityTimer.Expired(Runner)) UtilitySlot = 0;
             if (MobilitySlot != 0 && MobilityTimer.Expired(Runner)) MobilitySlot = 0;
 
-            // An eliminated ball loses all its powers.
+            // An eliminated player loses all its powers.
             if (size.IsEliminated) { WeaponSlot = 0; MovementSlot = 0; UtilitySlot = 0; MobilitySlot = 0; }
         }
 

@@ -156,14 +156,14 @@ namespace DradeNor.Gameplay
         {
             Vector3 origin = transform.position + Vector3.up * (eyeHeight * Mathf.Max(0.1f, size.Size));
 
-            // Muzzle origin stays pinned to the ball; only the direction follows the aim
-            // point — unless the aim point is too close or behind the ball's facing, in which
-            // case the ball's own facing is used instead.
+            // Muzzle origin stays pinned to the player; only the direction follows the aim
+            // point — unless the aim point is too close or behind the player's facing, in which
+            // case the player's own facing is used instead.
             Vector3 toAim = input.AimPoint - origin;
-            Vector3 ballFacing = Quaternion.Euler(input.Pitch, input.Yaw, 0f) * Vector3.forward;
-            Vector3 direction = toAim.sqrMagnitude > 1f && Vector3.Dot(toAim.normalized, ballFacing) > 0f
+            Vector3 facing = Quaternion.Euler(input.Pitch, input.Yaw, 0f) * Vector3.forward;
+            Vector3 direction = toAim.sqrMagnitude > 1f && Vector3.Dot(toAim.normalized, facing) > 0f
                 ? toAim.normalized
-                : ballFacing;
+                : facing;
 
             PowerType weapon = ActiveWeapon;
 
@@ -353,13 +353,13 @@ namespace DradeNor.Gameplay
 
         private Vector3 AimDirection(NetworkInputData input, Vector3 origin)
         {
-            // Follow the aim point, unless it is too close or behind the ball's facing;
-            // then use the ball's own facing.
+            // Follow the aim point, unless it is too close or behind the player's facing;
+            // then use the player's own facing.
             Vector3 toAim = input.AimPoint - origin;
-            Vector3 ballFacing = Quaternion.Euler(input.Pitch, input.Yaw, 0f) * Vector3.forward;
-            return toAim.sqrMagnitude > 1f && Vector3.Dot(toAim.normalized, ballFacing) > 0f
+            Vector3 facing = Quaternion.Euler(input.Pitch, input.Yaw, 0f) * Vector3.forward;
+            return toAim.sqrMagnitude > 1f && Vector3.Dot(toAim.normalized, facing) > 0f
                 ? toAim.normalized
-                : ballFacing;
+                : facing;
         }
 
         // Warned once per session rather than once per shot.
@@ -390,11 +390,11 @@ namespace DradeNor.Gameplay
                 Debug.LogWarning("Lag compensation is disabled in the Fusion config, so shots use a plain raycast. Turn it on under Fusion > Network Project Config > Lag Compensation for fair hits.", this);
             }
 
-            if (Physics.Raycast(origin, direction, out RaycastHit oldHit, range,
+            if (Physics.Raycast(origin, direction, out RaycastHit rayHit, range,
                     obstacleMask | playerMask, QueryTriggerInteraction.Ignore))
             {
-                hitObject = oldHit.collider.gameObject;
-                hitPoint = oldHit.point;
+                hitObject = rayHit.collider.gameObject;
+                hitPoint = rayHit.point;
                 return hitObject != gameObject;   // don't count hitting yourself
             }
 

@@ -211,8 +211,8 @@ namespace DradeNor.Gameplay
             if (size != null)
             {
                 // The shooter's own body where it was handed over: bots all share PlayerRef.None.
-                var shooterObj = size.Object;
-                if (Owner != null ? size == Owner : shooterObj != null && shooterObj.InputAuthority == Shooter)
+                var hitObject = size.Object;
+                if (Owner != null ? size == Owner : hitObject != null && hitObject.InputAuthority == Shooter)
                 {
                     return false; // Don't shrink yourself
                 }

@@ -31,10 +31,10 @@ namespace DradeNor.Gameplay
 
         private void Start()
         {
-            var review = GetComponentInChildren<Renderer>();
-            if (review != null)
+            var planeRenderer = GetComponentInChildren<Renderer>();
+            if (planeRenderer != null)
             {
-                area = review.bounds;
+                area = planeRenderer.bounds;
                 hasArea = true;
 
                 // A plane stretched over the whole level makes dry land below the surface

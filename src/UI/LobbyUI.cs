@@ -92,13 +92,13 @@ namespace DradeNor.UI
             bar.anchoredPosition = new Vector2(0f, -116f);
             barGo.GetComponent<Image>().color = new Color(1f, 1f, 1f, 0.15f);
 
-            var reading = new GameObject("Fill", typeof(RectTransform), typeof(Image));
-            reading.transform.SetParent(bar, false);
-            RectTransform rect = reading.GetComponent<RectTransform>();
+            var fillGo = new GameObject("Fill", typeof(RectTransform), typeof(Image));
+            fillGo.transform.SetParent(bar, false);
+            RectTransform rect = fillGo.GetComponent<RectTransform>();
             rect.anchorMin = Vector2.zero;
             rect.anchorMax = new Vector2(0f, 1f);
             rect.offsetMin = rect.offsetMax = Vector2.zero;
-            fill = reading.GetComponent<Image>();
+            fill = fillGo.GetComponent<Image>();
             fill.color = accentColor;
 
             countdownLabel = TopCentred(go.transform, "Countdown", 30, -134f, Color.white);

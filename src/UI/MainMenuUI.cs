@@ -218,14 +218,14 @@ namespace DradeNor.UI
             int fontSize = highlighted ? 30 : 24;
             Color textColor = highlighted ? new Color(0.05f, 0.12f, 0.08f) : Color.white;
 
-            HudLabel label2 = HudLabel.Create(rt, "Label", fontSize, HudAlign.Center, textColor);
-            RectTransform labelRect = label2.RectTransform;
+            HudLabel caption = HudLabel.Create(rt, "Label", fontSize, HudAlign.Center, textColor);
+            RectTransform labelRect = caption.RectTransform;
             labelRect.anchorMin = Vector2.zero;
             labelRect.anchorMax = Vector2.one;
             labelRect.offsetMin = new Vector2(highlighted ? 44f : 24f, 0f);
             labelRect.offsetMax = Vector2.zero;
-            label2.AlignLeft();
-            label2.Text = label;
+            caption.AlignLeft();
+            caption.Text = label;
 
             if (highlighted)
             {

@@ -58,11 +58,11 @@ namespace DradeNor.UI
                 alive.Text = $"{aliveCount} LEFT";
             }
 
-            int kill = PlayerSize.Local != null ? PlayerSize.Local.Kills : 0;
-            if (kill != lastKills)
+            int killCount = PlayerSize.Local != null ? PlayerSize.Local.Kills : 0;
+            if (killCount != lastKills)
             {
-                lastKills = kill;
-                kills.Text = kill == 1 ? "1 KILL" : $"{kill} KILLS";
+                lastKills = killCount;
+                kills.Text = killCount == 1 ? "1 KILL" : $"{killCount} KILLS";
             }
         }
 

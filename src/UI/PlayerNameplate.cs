@@ -6,9 +6,9 @@ using DradeNor.Networking;
 
 namespace DradeNor.UI
 {
-    // A name above every racer's head, seen by everyone.
+    // A name above every player's head, seen by everyone.
     //
-    // It is a TextMeshPro child of the racer, so it follows them and is scaled by their
+    // It is a TextMeshPro child of the player, so it follows them and is scaled by their
     // size. There is no backing plate, only some letters with an outline.
     //
     // Whose name shows is the networked identity the prefab already carries for the

@@ -5,7 +5,7 @@ using DradeNor.Gameplay;
 
 namespace DradeNor.UI
 {
-    // For each power you have on the local racer: what it is, and how long it has left.
+    // For each power you have on the local player: what it is, and how long it has left.
     //
     // One a line, each on its own plate, with a countdown in seconds that flashes red
     // once the power is about to run out.

@@ -80,16 +80,16 @@ namespace DradeNor.UI
         {
             // The list is rebuilt on every call, so players who joined or were eliminated since
             // the last switch are included or dropped. The local player is never a target.
-            List<PlayerSize> runners = new List<PlayerSize>();
+            List<PlayerSize> targets = new List<PlayerSize>();
             foreach (PlayerSize player in PlayerSize.All)
             {
                 if (player == null || player.IsEliminated || player == PlayerSize.Local) continue;
-                runners.Add(player);
+                targets.Add(player);
             }
 
-            // With nobody to follow, watching becomes null, so Update calls Next(1) again every
-            // frame until a runner appears. The camera keeps its last target meanwhile.
-            if (runners.Count == 0)
+            // With nobody to follow, watching becomes null, so Update calls Next(0) again every
+            // frame until a player appears. The camera keeps its last target meanwhile.
+            if (targets.Count == 0)
             {
                 watching = null;
                 if (banner != null) banner.Text = "NOBODY LEFT TO WATCH";
@@ -97,10 +97,10 @@ namespace DradeNor.UI
             }
 
             // C#'s % keeps the sign of the left side, so the remainder is shifted back into range.
-            // Example: index 0, step -1, 3 runners gives ((-1 % 3) + 3) % 3 = 2, which wraps to
-            // the last runner.
-            index = ((index + step) % runners.Count + runners.Count) % runners.Count;
-            watching = runners[index];
+            // Example: index 0, step -1, 3 targets gives ((-1 % 3) + 3) % 3 = 2, which wraps to
+            // the last target.
+            index = ((index + step) % targets.Count + targets.Count) % targets.Count;
+            watching = targets[index];
             view.SetTarget(watching.transform);
             ShowName();
         }
