@@ -197,7 +197,7 @@ namespace DradeNor.Gameplay
                     continue;
                 }
 
-                int tier = bulletsLost / drops >= 12 ? 2 : bulletsLost / drops >= 6 ? 1 : 0;
+                int tier = (int)(bulletsLost / drops >= 12 ? FoodTier.Large : bulletsLost / drops >= 6 ? FoodTier.Medium : FoodTier.Small);
 
                 var food = Runner.Spawn(
                     foodPrefab,
@@ -238,21 +238,21 @@ namespace DradeNor.Gameplay
             float total = Mathf.Max(0f, smallWeight) + Mathf.Max(0f, mediumWeight) + Mathf.Max(0f, largeWeight);
             if (total <= 0f)
             {
-                return 0;
+                return (int)FoodTier.Small;
             }
 
             float roll = Random.value * total;
             if (roll < smallWeight)
             {
-                return 0;
+                return (int)FoodTier.Small;
             }
 
             if (roll < smallWeight + mediumWeight)
             {
-                return 1;
+                return (int)FoodTier.Medium;
             }
 
-            return 2;
+            return (int)FoodTier.Large;
         }
 
         private bool TryFindSpawnPosition(out Vector3 position)

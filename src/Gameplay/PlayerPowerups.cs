@@ -108,7 +108,7 @@ namespace DradeNor.Gameplay
                 return;
             }
 
-            float duration = 30f, remaining = 0f;
+            float duration = Powers.Duration, remaining = 0f;
 
             switch (Powers.CategoryOf(type))
             {
