@@ -180,9 +180,8 @@ namespace DradeNor.Gameplay
         {
             if (labelMaterial != null) return labelMaterial;
 
-            var mat = new Material(source);
-            mat.name = "Orb Label";
-            labelMaterial = mat;
+            labelMaterial = new Material(source);
+            labelMaterial.name = "Orb Label";
 
             labelMaterial.EnableKeyword(TMPro.ShaderUtilities.Keyword_Outline);
             labelMaterial.SetFloat(TMPro.ShaderUtilities.ID_OutlineWidth, 0.22f);

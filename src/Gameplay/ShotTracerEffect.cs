@@ -68,14 +68,14 @@ namespace DradeNor.Gameplay
 
         private void OnEnable()
         {
-            DradeNor.Gameplay.PlayerShooter.ShotFired += OnShotFired;
-            DradeNor.Gameplay.PlayerShooter.LaserBeam += OnLaserBeam;
+            PlayerShooter.ShotFired += OnShotFired;
+            PlayerShooter.LaserBeam += OnLaserBeam;
         }
 
         private void OnDisable()
         {
-            DradeNor.Gameplay.PlayerShooter.ShotFired -= OnShotFired;
-            DradeNor.Gameplay.PlayerShooter.LaserBeam -= OnLaserBeam;
+            PlayerShooter.ShotFired -= OnShotFired;
+            PlayerShooter.LaserBeam -= OnLaserBeam;
         }
 
         private void OnLaserBeam(Vector3 from, Vector3 to, bool hitting)

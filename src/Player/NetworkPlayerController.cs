@@ -165,9 +165,8 @@ namespace DradeNor.Player
             // A bot with no one in the slot supplies its own input, so it
             // moves by exactly the code a human's packet drives instead of
             // being teleported between waypoints.
-            if (GetInput(out NetworkInputData playerInput))
+            if (GetInput(out input))
             {
-                input = playerInput;
                 lastInput = input;
                 missedInputTicks = 0;
             }

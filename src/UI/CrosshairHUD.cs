@@ -37,7 +37,7 @@ namespace DradeNor.UI
 
         readonly RectTransform[] outlineRects = new RectTransform[5];
         readonly RectTransform[] pieceRects = new RectTransform[5];
-        UnityEngine.UI.Image[] pieceImages;
+        Image[] pieceImages;
         float currentKick;
         float hitFlashRemaining;
 

@@ -2,7 +2,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using DradeNor.Networking;
-using DradeNor.UI;
 
 namespace DradeNor.UI
 {

@@ -5,7 +5,6 @@ using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using DradeNor.Gameplay;
 using DradeNor.Player;
-using DradeNor.UI;
 
 namespace DradeNor.UI
 {
