@@ -234,8 +234,8 @@ namespace DradeNor.Gameplay
 
             material.SetFloat("_Surface", 1f);    // Transparent
             material.SetFloat("_Blend", 0f);      // Alpha
-            material.SetFloat("_SrcBlend", 5f);   // SrcAlpha
-            material.SetFloat("_DstBlend", 10f);  // OneMinusSrcAlpha
+            material.SetFloat("_SrcBlend", (float)UnityEngine.Rendering.BlendMode.SrcAlpha);
+            material.SetFloat("_DstBlend", (float)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
             material.SetFloat("_ZWrite", 0f);
 
             material.EnableKeyword("_SURFACE_TYPE_TRANSPARENT");
