@@ -136,10 +136,5 @@ namespace DradeNor.UI
 
             return go.GetComponent<RectTransform>();
         }
-
-        private RectTransform CreateImage(RectTransform parent, string pieceName, Color color)
-        {
-            return CreateImage(parent.transform, pieceName, color);
-        }
     }
 }
